@@ -45,6 +45,9 @@ namespace BelneFen
 
         private System.Drawing.Color backcolor;                        
         [NonSerialized]private Thread PaintThread = null;
+        [NonSerialized]private object paintlock = new object();
+        [NonSerialized]private bool painting = false;     // a paint thread runs or is about to
+        [NonSerialized]private bool repaint = false;      // a paint was asked for while one ran
                         
         private System.Drawing.Rectangle displayRect;        
 
@@ -522,13 +525,16 @@ namespace BelneFen
                 // After Dispose, or while PaintingEnabled is false, no new paint thread is
                 // started.
                 if ((disposed == true ) || (paintingenabled == false)) return;
-                // A paint request that arrives while a paint is still running is dropped, not
-                // queued.
-                if ( PaintThread.IsAlive == true ) return; // Painting ist noch nicht fertig!!              
-                
-                this.PaintThread = new Thread(PaintStart); //Thread.Start!!!
-                this.PaintThread.IsBackground = false;
-                PaintThread.Start(); // -> PaintStart();
+                lock (paintlock)
+                {
+                    // A paint request that arrives while a paint is still running makes that
+                    // paint run once more when it ends. Requests from the paint itself are not.
+                    if ( painting == true ) { repaint |= (Thread.CurrentThread != PaintThread); return; } // Painting ist noch nicht fertig!!              
+                    painting = true;
+                    this.PaintThread = new Thread(PaintStart); //Thread.Start!!!
+                    this.PaintThread.IsBackground = false;
+                    PaintThread.Start(); // -> PaintStart();
+                }
             }
             catch (Exception exn) 
             {
@@ -538,6 +544,19 @@ namespace BelneFen
             }            
         }
         private void PaintStart()
+        {
+            do PaintOnce(); while (PaintAgain());
+        }
+        private bool PaintAgain()
+        {
+            lock (paintlock)
+            {
+                painting = repaint && paintingenabled && !disposed;
+                repaint = false;
+                return painting;
+            }
+        }
+        private void PaintOnce()
         {            
             int i = 0;            
 
@@ -569,6 +588,9 @@ namespace BelneFen
                         // This is to early if called directly after changing the plot parameters!!
                         // Shall be executed just before painting!!
                         Update(); // Achtung!! Bei Autoscale wird gdi regelmäßig in Update geändert!!!
+                        // Cleared before drawing, so a change made while the plots are drawn
+                        // leaves modified set for the next paint.
+                        modified = false;
                         // ~~~~~ Paint The Image on the BufferGraphics ~~~~~~~~~
                         // erase screen                                                                        
                         gdibuffer.Graphics.Clear  (backcolor);
@@ -583,9 +605,6 @@ namespace BelneFen
                         // Paint finished !
                         // copy the screen                                               
                         gdibuffer.Render(gdi);
-                        // This is reached only when the whole redraw succeeded. If any step
-                        // throws, modified stays true and the next paint does a full redraw again.
-                        modified = false;
                     }                   
                 }
                 finally
