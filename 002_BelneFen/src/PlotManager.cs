@@ -564,8 +564,10 @@ namespace BelneFen
             {
 				// Painting locks the current Graphics object, so two paint threads cannot render
 				// into it at the same time. The finally below always releases the lock, even when
-				// drawing throws.
-				Monitor.Enter(gdi);
+				// drawing throws. The lock is released on the object it was taken on, even when
+				// UpdateDrawingRegion has replaced gdi meanwhile.
+				Graphics locked = gdi;
+				Monitor.Enter(locked);
                 try
                 {   
                     // The watchdog is armed at the start of every paint, whatever the Watchdog
@@ -609,7 +611,7 @@ namespace BelneFen
                 }
                 finally
                 {
-                    Monitor.Exit(gdi);
+                    Monitor.Exit(locked);
                 }
             }
             catch (ThreadAbortException) { }

@@ -1,0 +1,147 @@
+using System;
+using System.Drawing;
+using System.IO;
+using System.Windows.Forms;
+using BelneFen;
+using Xunit;
+
+namespace PlotPad.Tests
+{
+    /// <summary>The control's jobs, driven on a pad in a form.</summary>
+    public class PlotPadTests
+    {
+        private static IPlot AddSine(IPlotManager manager, Color colour)
+        {
+            IPlot plot = manager.AddPlot("sine");
+            plot.PlotStyle.LineColor = colour;
+            plot.PlotStyle.LineWidth = 3;
+            for (int i = 0; i <= 100; i++) plot.Data.AddData(i / 10.0, 10 * Math.Sin(i / 10.0));
+            return plot;
+        }
+
+        [Fact]
+        public void YXCurveIsDrawnInItsColour()
+        {
+            using (Host host = new Host().Show())
+            {
+                AddSine(host.Pad.Manager, Color.Red);
+                host.Pump(1000);
+                Assert.True(host.Count(Color.Red) > 200);
+            }
+        }
+
+        [Fact]
+        public void DataAddedRightAfterThePadIsMadeShowsAfterTheFirstPaint()
+        {
+            using (Host host = new Host())
+            {
+                AddSine(host.Pad.Manager, Color.Red);
+                host.Show();
+                Assert.Equal(10, host.Pad.Manager.ScalesY[0].Max, 1);
+                Assert.True(host.Count(Color.Red) > 200);
+            }
+        }
+
+        [Theory]
+        [InlineData(EPlotType.Yt)]
+        [InlineData(EPlotType.Scope)]
+        public void TimeChartsDrawTheirData(EPlotType type)
+        {
+            using (Host host = new Host().Show())
+            {
+                host.Pad.Manager.Type = type;
+                host.Pad.Manager.AutoRefresh = true;
+                IPlot plot = host.Pad.Manager.AddPlot("t");
+                plot.PlotStyle.LineColor = Color.Lime;
+                plot.PlotStyle.LineWidth = 3;
+                DateTime start = DateTime.Now.AddSeconds(-1.5);
+                for (int i = 0; i <= 100; i++) plot.Data.AddData(start.AddMilliseconds(i * 10), i % 20);
+                host.Pad.Manager.Refresh();
+                host.Pump(500);
+                Assert.True(host.Count(Color.Lime) > 100);
+            }
+        }
+
+        [Fact]
+        public void AxisEditorAppliesATypedMinimumAndIgnoresOneNotBelowTheMaximum()
+        {
+            using (Host host = new Host().Show())
+            {
+                IPlotManager manager = host.Pad.Manager;
+                AddSine(manager, Color.Red);
+                host.Pump(500);
+                IScale y = manager.ScalesY[0];
+                double max = y.Max;
+
+                Type(host, "-20");
+                Assert.False(y.Fit);
+                Assert.Equal(-20, y.Min);
+
+                Type(host, (max + 1).ToString());
+                Assert.Equal(-20, y.Min);
+            }
+        }
+
+        /// <summary>Clicks the lower half of the Y axis and enters the text in the editor.</summary>
+        private static void Type(Host host, string text)
+        {
+            Host.Raise(host.Pad, "OnMouseClick", new MouseEventArgs(MouseButtons.Left, 1, 5, host.Pad.Height - 60, 0));
+            NumericTextBox box = host.Find<NumericTextBox>(host.Pad);
+            Assert.True(box.Visible);
+            box.Text = text;
+            Host.Raise(box, "OnKeyPress", new KeyPressEventArgs('\r'));
+            host.Pump(300);
+        }
+
+        [Fact]
+        public void OpenSettingsDialogIsRefreshedAfterTheEditorChangesALimit()
+        {
+            using (Host host = new Host().Show())
+            {
+                AddSine(host.Pad.Manager, Color.Red);
+                host.Pad.ShowSettingsDlg();
+                host.Pump(300);
+                PropertyGrid grid = null;
+                foreach (Form f in Application.OpenForms)
+                    if (f != host.Form) grid = host.Find<PropertyGrid>(f) ?? grid;
+                bool refreshed = false;
+                grid.Invalidated += delegate { refreshed = true; };
+                Type(host, "-20");
+                Assert.True(refreshed);
+                grid.FindForm().Close();
+            }
+        }
+
+        [Fact]
+        public void TitleShowsItsText()
+        {
+            using (Host host = new Host())
+            {
+                host.Pad.TitleText = "Measured values";
+                host.Show();
+                Title title = host.Find<Title>(host.Pad);
+                Assert.True(title.Visible);
+                Assert.Equal("Measured values", title.Text);
+                Assert.True(host.Count(Color.Black, title.Bounds) > 20);
+            }
+        }
+
+        [Fact]
+        public void MessageSentWhileAPlotIsSavedShowsOnThePad()
+        {
+            using (Host host = new Host().Show())
+            {
+                IPlot plot = AddSine(host.Pad.Manager, Color.Red);
+                string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".ppp");
+                plot.SaveToFile(file);
+                host.Pump(300);
+                Label label = host.Find<Label>(host.Pad);
+                foreach (Control c in host.Pad.Controls) if (c is Label) label = (Label)c;
+                Assert.True(label.Visible);
+                Assert.Equal("Plot saved.", label.Text);
+                Assert.True(label.Left > host.Pad.Manager.TotalTextWidthYAxis);
+                Assert.True(label.Bottom < host.Pad.Height - host.Pad.Manager.TotalTextHeightXAxis);
+            }
+        }
+    }
+}
