@@ -240,7 +240,8 @@ namespace BelneFen
 
                 if (y < minY) minY = y;
                 if (y > maxY) maxY = y;
-                if (t < TStart) tstart = t;
+                // The first point sets the start, which before it is the earliest DateTime.
+                if (t < TStart || tupellist.Count == 1) tstart = t;
                 if (t > TStop) tstop = t;
 
                 modified = true;

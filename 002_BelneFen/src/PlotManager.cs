@@ -496,6 +496,9 @@ namespace BelneFen
         }
         public virtual void AddScale(EScaleType type, IPlot plot)
         {
+            // A running paint holds this lock; a scale added in its middle has not been updated
+            // and would make DrawScales loop without end.
+            lock (gdi)
             switch (type)
             {
                 case (EScaleType.X):
@@ -1148,6 +1151,7 @@ namespace BelneFen
                         else yval = (loc.Y - scalesY[0].Origin)/ scalesY[0].Scalefactor;
 						
                         AddData(0, new Tupel(xval,yval));                        						
+                        marker.Showplot = true;
                         marker.Paint();
 						
                         break;
@@ -1159,9 +1163,12 @@ namespace BelneFen
                         // DateTime range throws and is reported.
                         DateTime time = new DateTime ( (long) ((loc.X - scalest[0].Origin) / scalest[0].Scalefactor) );                        
                         AddData(0, new Tupel (time, 0, yval));                        						
+                        marker.Showplot = true;
                         marker.Paint();
                         break;
                 }
+                // The marker plot is not subscribed to OnModifyPlot, so the buffer is shown here.
+                Paint(this, EventArgs.Empty);
             }
             catch (Exception exn)
             {

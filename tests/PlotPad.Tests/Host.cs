@@ -93,9 +93,14 @@ namespace PlotPad.Tests
 
         public void Dispose()
         {
+            Pump(0);
             Form.Close();
             Form.Dispose();
             Application.DoEvents();
+            // libgdiplus is not safe against finalizers freeing drawing objects while the next
+            // pad paints, so they are run here.
+            GC.Collect();
+            GC.WaitForPendingFinalizers();
         }
     }
 }

@@ -10,7 +10,7 @@ namespace PlotPad.Tests
     /// <summary>The control's jobs, driven on a pad in a form.</summary>
     public class PlotPadTests
     {
-        private static IPlot AddSine(IPlotManager manager, Color colour)
+        internal static IPlot AddSine(IPlotManager manager, Color colour)
         {
             IPlot plot = manager.AddPlot("sine");
             plot.PlotStyle.LineColor = colour;
@@ -58,7 +58,9 @@ namespace PlotPad.Tests
                 for (int i = 0; i <= 100; i++) plot.Data.AddData(start.AddMilliseconds(i * 10), i % 20);
                 host.Pad.Manager.Refresh();
                 host.Pump(500);
-                Assert.True(host.Count(Color.Lime) > 100);
+                // The curve spans the time axis, not one edge of it.
+                Rectangle middle = new Rectangle(host.Pad.Width / 3, 0, host.Pad.Width / 3, host.Pad.Height);
+                Assert.True(host.Count(Color.Lime, middle) > 100);
             }
         }
 

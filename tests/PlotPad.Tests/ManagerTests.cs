@@ -1,0 +1,329 @@
+using System;
+using System.Drawing;
+using System.IO;
+using System.Reflection;
+using System.Runtime.Serialization.Formatters.Binary;
+using System.Windows.Forms;
+using BelneFen;
+using Xunit;
+
+namespace PlotPad.Tests
+{
+    /// <summary>The manager's jobs, reached through PlotPad.Manager on a pad in a form.</summary>
+    public class ManagerTests
+    {
+        private static string TempFile(string extension)
+        {
+            // The library cuts file names at the first '.', so the folder must have none.
+            return Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + extension);
+        }
+
+        [Theory]
+        [InlineData(EPlotType.YX)]
+        [InlineData(EPlotType.Yt)]
+        public void MarkersShowWhereSetAndAreDeletedNearAClickAndCleared(EPlotType type)
+        {
+            using (Host host = new Host().Show())
+            {
+                IPlotManager manager = host.Pad.Manager;
+                manager.Type = type;
+                manager.AutoRefresh = true;
+                IPlot plot = PlotPadTests.AddSine(manager, Color.Red);
+                for (int i = 0; i <= 100; i++) plot.Data.AddData(DateTime.Now.AddSeconds(i), i);
+                manager.Refresh();
+                host.Pump(500);
+                IPlot marker = manager.Plots[0];
+                marker.PlotStyle.MarkerColor = Color.Magenta;
+                marker.PlotStyle.MarkerSize = 12;
+
+                Point near = new Point(250, 150), far = new Point(350, 100);
+                manager.SetMarker(near);
+                manager.SetMarker(far);
+                host.Pump(500);
+                Assert.True(marker.Showplot);
+                Assert.True(host.Count(Color.Magenta, new Rectangle(near.X - 7, near.Y - 7, 14, 14)) > 10);
+                Assert.True(host.Count(Color.Magenta, new Rectangle(far.X - 7, far.Y - 7, 14, 14)) > 10);
+
+                manager.DeleteMarker(new Point(near.X + 4, near.Y - 4));
+                Assert.Equal(1, marker.Data.TupelList.Count);
+
+                manager.ClearMarker();
+                host.Pump(500);
+                Assert.Empty(marker.Data.TupelList);
+                Assert.False(marker.Showplot);
+                Assert.Equal(0, host.Count(Color.Magenta));
+            }
+        }
+
+        [Fact]
+        public void APlotSavedToFileIsLoadedBackWithItsStyleAndPoints()
+        {
+            string file = TempFile(".ppp");
+            using (Host host = new Host().Show())
+            {
+                IPlot plot = host.Pad.Manager.AddPlot("curve");
+                plot.PlotStyle.LineColor = Color.FromArgb(200, 10, 20, 30);
+                plot.PlotStyle.LineStyle = ELineStyle.Dash;
+                plot.PlotStyle.LineWidth = 2;
+                plot.PlotStyle.MarkerColor = Color.Teal;
+                plot.PlotStyle.MarkerSize = 7;
+                plot.PlotStyle.MarkerType = EMarkerType.Circle;
+                DateTime t = new DateTime(2020, 1, 2);
+                plot.Data.AddData(new Tupel(t, 1.5, -2));
+                plot.Data.AddData(new Tupel(t.AddHours(1), 3, 4.25));
+                plot.SaveToFile(file);
+            }
+            using (Host host = new Host().Show())
+            {
+                host.Pad.Manager.LoadPlot(file);
+                host.Pump(300);
+                IPlot plot = host.Pad.Manager.GetPlot("curve");
+                Assert.Equal(Color.FromArgb(200, 10, 20, 30).ToArgb(), plot.PlotStyle.LineColor.ToArgb());
+                Assert.Equal(ELineStyle.Dash, plot.PlotStyle.LineStyle);
+                Assert.Equal(2, plot.PlotStyle.LineWidth);
+                Assert.Equal(Color.Teal.ToArgb(), plot.PlotStyle.MarkerColor.ToArgb());
+                Assert.Equal(7, plot.PlotStyle.MarkerSize);
+                Assert.Equal(EMarkerType.Circle, plot.PlotStyle.MarkerType);
+                Assert.Equal(2, plot.Data.TupelList.Count);
+                Assert.Equal(4.25, plot.Data.TupelList[1].YValue);
+                Assert.Equal(new DateTime(2020, 1, 2, 1, 0, 0), plot.Data.TupelList[1].Time);
+                Assert.Equal("Plot loaded.", host.Find<Label>(host.Pad).Text);
+
+                Assert.Throws<FileNotFoundException>(() => host.Pad.Manager.LoadPlot(TempFile(".ppp")));
+            }
+        }
+
+        [Fact]
+        public void TheWholeChartIsSavedWithBinaryFormatter()
+        {
+            string file = TempFile(".ppm");
+            using (Host host = new Host().Show())
+            {
+                PlotPadTests.AddSine(host.Pad.Manager, Color.Red);
+                host.Pad.Manager.AddScale(EScaleType.Y, host.Pad.Manager.GetPlot("sine"));
+                host.Pump(300);
+                host.Pad.Manager.SaveToFile(file);
+            }
+            using (FileStream stream = File.OpenRead(file))
+            {
+                PlotManager copy = (PlotManager)new BinaryFormatter().Deserialize(stream);
+                Assert.Equal(2, copy.Plots.Count);
+                Assert.Equal(101, copy.Plots[1].Data.TupelList.Count);
+                Assert.Equal(10 * Math.Sin(5), copy.Plots[1].Data.TupelList[50].YValue, 10);
+                Assert.Equal(2, copy.ScalesY.Count);
+                Assert.Same(copy.ScalesY[1], copy.Plots[1].ScaleY);
+            }
+        }
+
+        [Fact]
+        public void ACopyDrawsTheSamePlotsOnAnotherSurface()
+        {
+            using (Host host = new Host().Show())
+            {
+                PlotPadTests.AddSine(host.Pad.Manager, Color.Red);
+                host.Pump(300);
+                Bitmap bitmap = new Bitmap(300, 200);
+                PlotManager copy = new PlotManager(Graphics.FromImage(bitmap), new Rectangle(0, 0, 300, 200), host.Pad.Manager);
+                copy.Refresh();
+                while (copy.IsPainting || copy.Modified) System.Threading.Thread.Sleep(20);
+                int red = 0;
+                for (int x = 0; x < 300; x++)
+                    for (int y = 0; y < 200; y++)
+                        if (bitmap.GetPixel(x, y).ToArgb() == Color.Red.ToArgb()) red++;
+                Assert.True(red > 100);
+            }
+        }
+
+        [Fact]
+        public void CopyToClipBoardLeavesABitmapOfThePad()
+        {
+            using (Host host = new Host().Show())
+            {
+                PlotPadTests.AddSine(host.Pad.Manager, Color.Red);
+                host.Pump(300);
+                Clipboard.SetText("text");
+                host.Pad.Manager.CopyToClipBoard();
+                // Mono's clipboard lists the image but does not hand it back in the same process.
+                Assert.True(Clipboard.ContainsImage());
+            }
+        }
+
+        [Fact]
+        public void PlotsAndScalesAreAddedFoundAndRemoved()
+        {
+            using (Host host = new Host())
+            {
+                PlotManager manager = (PlotManager)host.Pad.Manager;
+                manager.PaintingEnabled = false;
+                IPlot a = manager.AddPlot("a");
+                Assert.Null(manager.AddPlot("a"));
+                IPlot named = manager.AddPlot();
+                Assert.StartsWith("Plot-#", named.Name);
+                IPlot other = new Plot(manager, "b");
+                Assert.Same(other, manager.AddPlot(other));
+                Assert.NotSame(other, manager.GetPlot("b"));
+                manager.AddPlot(new DataStore());
+                Assert.Equal(5, manager.Plots.Count);
+                Assert.Same(a, manager.GetPlot("a"));
+                Assert.Equal(1, manager.GetPlotIndex(a));
+                Assert.Equal(-1, manager.GetPlotIndex(other));
+
+                manager.RemovePlot(manager.Plots[0]);
+                manager.RemovePlot(0);
+                Assert.Equal(5, manager.Plots.Count);
+                manager.RemovePlot(a);
+                Assert.Null(manager.GetPlot("a"));
+
+                manager.AddScale(EScaleType.Y, named);
+                manager.AddScale(EScaleType.t, named);
+                Assert.Same(manager.ScalesY[1], named.ScaleY);
+                Assert.Same(manager.Scalest[1], named.Scale_t);
+                manager.RemoveScale(EScaleType.Y, 0);
+                manager.RemoveScale(EScaleType.Y, 1);
+                Assert.Single(manager.ScalesY);
+                Assert.Same(manager.ScalesY[0], named.ScaleY);
+                Assert.Same(manager.GetScale(EScaleType.t, 1), named.Scale_t);
+                Assert.Null(manager.GetScale(EScaleType.t, 2));
+
+                manager.Clear();
+                Assert.Single(manager.Plots);
+                Assert.Equal("Marker", manager.Plots[0].Name);
+                Assert.False(manager.Plots[0].Showplot);
+                Assert.Single(manager.ScalesX);
+                Assert.Single(manager.ScalesY);
+                Assert.Single(manager.Scalest);
+            }
+        }
+
+        [Fact]
+        public void ScalesFitTheShownDataOrKeepManualLimits()
+        {
+            using (Host host = new Host().Show())
+            {
+                IPlotManager manager = host.Pad.Manager;
+                IPlot plot = manager.AddPlot("p");
+                plot.Data.AddData(new double[] { -2, 5, 8 }, new double[] { -3, 5, 1 });
+                IPlot hidden = manager.AddPlot("hidden");
+                hidden.Data.AddData(100, 100);
+                hidden.Showplot = false;
+                manager.Refresh();
+                host.Pump(300);
+                IScale x = manager.ScalesX[0];
+                Assert.Equal(-2, x.Min);
+                Assert.Equal(8, x.Max);
+                Assert.Equal(-3, manager.ScalesY[0].Min);
+
+                x.Fit = false;
+                x.Min = 0;
+                x.Max = 20;
+                manager.Refresh();
+                host.Pump(300);
+                Assert.Equal(0, x.Min);
+                Assert.Equal(20, x.Max);
+                // Once Min is not below Max, neither limit takes a new value.
+                x.Min = 30;
+                x.Max = 50;
+                x.Min = 10;
+                Assert.Equal(30, x.Min);
+                Assert.Equal(20, x.Max);
+
+                IScale y = manager.ScalesY[0];
+                y.Log = true;
+                manager.Refresh();
+                host.Pump(300);
+                Assert.False(y.Log);
+                plot.Data.ClearData();
+                plot.Data.AddData(1, 1);
+                plot.Data.AddData(2, 1000);
+                plot.Data.FindExtrema();
+                y.Log = true;
+                manager.Refresh();
+                host.Pump(300);
+                Assert.True(y.Log);
+                Assert.Equal(1000, y.Max);
+            }
+        }
+
+        private static string Text(IScale scale, string method, object value)
+        {
+            return (string)typeof(Scale).GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(scale, new object[] { value });
+        }
+
+        [Fact]
+        public void ScaleNumbersAndTimesAreFormatted()
+        {
+            using (Host host = new Host().Show())
+            {
+                IPlotManager manager = host.Pad.Manager;
+                PlotPadTests.AddSine(manager, Color.Red);
+                host.Pump(300);
+                IScale y = manager.ScalesY[0];
+                Assert.Equal("5", Text(y, "GetScaleText", 1L));
+                y.NumberFormat = ENumberFormat.Scientific;
+                Assert.Equal("5.0E+00", Text(y, "GetScaleText", 1L));
+
+                IScale t = manager.Scalest[0];
+                DateTime time = new DateTime(2021, 3, 4, 5, 6, 7, 89);
+                Assert.Equal("05:06:07", Text(t, "GetScaleText_t", time));
+                t.TimeFormat = ETimeFormat.Date;
+                Assert.Equal("04.03.2021", Text(t, "GetScaleText_t", time));
+                t.TimeFormat = ETimeFormat.Secs_And_Millsecs;
+                Assert.Equal("07.089", Text(t, "GetScaleText_t", time));
+                t.TimeFormat = ETimeFormat.Extended;
+                Assert.Equal("04.03.2021\n05:06:07", Text(t, "GetScaleText_t", time));
+            }
+        }
+
+        [Fact]
+        public void PaintingFollowsAutoRefreshPaintingEnabledAndReset()
+        {
+            using (Host host = new Host().Show())
+            {
+                IPlotManager manager = host.Pad.Manager;
+                manager.AutoRefresh = false;
+                PlotPadTests.AddSine(manager, Color.Red);
+                host.Pump(300);
+                Assert.Equal(0, host.Count(Color.Red));
+
+                manager.PaintingEnabled = false;
+                manager.Refresh();
+                host.Pump(300);
+                Assert.Equal(0, host.Count(Color.Red));
+
+                manager.PaintingEnabled = true;
+                manager.Refresh();
+                host.Pump(300);
+                Assert.True(host.Count(Color.Red) > 200);
+
+                manager.AutoRefresh = true;
+                manager.PaintingEnabled = false;
+                manager.Reset();
+                Assert.False(manager.AutoRefresh);
+                Assert.True(manager.PaintingEnabled);
+            }
+        }
+
+        [Fact]
+        public void WatchdogStopsAPaintThatRunsPastItsTimeOut()
+        {
+            using (Host host = new Host().Show())
+            {
+                IPlotManager manager = host.Pad.Manager;
+                manager.AutoRefresh = false;
+                IPlot plot = manager.AddPlot("many");
+                plot.PlotStyle.MarkerType = EMarkerType.Circle;
+                int n = 5000000;
+                double[] x = new double[n], y = new double[n];
+                for (int i = 0; i < n; i++) { x[i] = i; y[i] = i % 100; }
+                plot.Data.AddData(x, y);
+                manager.PaintTimeOut = 1;
+                System.Diagnostics.Stopwatch watch = System.Diagnostics.Stopwatch.StartNew();
+                manager.Refresh();
+                host.Pump(1500);
+                Assert.True(manager.TimeOut);
+                // Drawn in full, these points take several times longer.
+                Assert.True(watch.ElapsedMilliseconds < 3000);
+            }
+        }
+    }
+}
