@@ -436,6 +436,9 @@ namespace BelneFen
                             // once data has arrived.
                             if (data.TupelList.Count == 0)
                                 return -1;
+                            // Cleared before drawing, so a change made while this plot is drawn
+                            // leaves modified set for the next paint.
+                            modified = false;
 
                             data.DeletingEnabled = false;		// TupelList has to be accessed while drawing data
 									
@@ -496,14 +499,12 @@ namespace BelneFen
                             manager.GDIbuffer.Graphics.DrawImage(mybitmap, 0, 0);
                             rc = 0;
                         }
-
-                        // Not reached when an exception escapes the block above, so a failed pass
-                        // is retried on the next call.
-                        modified = false;
                     }
                 }
                 catch (Exception e)
                 {
+                    // A failed pass is retried on the next call.
+                    modified = true;
                     s = ToString() + ".Paint";
                     ErrorReport.Report(e, s);
                 }
