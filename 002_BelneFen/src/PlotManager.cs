@@ -620,6 +620,8 @@ namespace BelneFen
             catch (ThreadAbortException) { }
             catch (Exception  exn)
             {
+                // A failed redraw is done again in full on the next paint.
+                modified = true;
                 string routine = this.ToString() + ".PaintStart" ;
                 ErrorReport.Report ( exn, routine );
             }
