@@ -66,17 +66,13 @@ namespace VisualStudioHost
                     ToolboxTab found = Find(args[0]);
                     if (found == null) throw new ArgumentException("The toolbox has no tab " + args[0] + ".");
                     return Tab(found);
-                case "get_Count":
-                    return Tabs.Count;
             }
             throw Automation.Unknown(member);
         }
 
-        /// <summary>A tab by name, or by its place counted from 1.</summary>
-        private ToolboxTab Find(object index)
+        private ToolboxTab Find(object name)
         {
-            if (index is int) return ((int)index >= 1 && (int)index <= Tabs.Count) ? Tabs[(int)index - 1] : null;
-            return Tabs.Find(delegate(ToolboxTab t) { return t.Name == (string)index; });
+            return Tabs.Find(delegate(ToolboxTab t) { return t.Name == (string)name; });
         }
 
         private ToolBoxTab2 Tab(ToolboxTab tab)
@@ -85,7 +81,6 @@ namespace VisualStudioHost
             {
                 switch (member)
                 {
-                    case "get_Name": return tab.Name;
                     case "Activate": Active = tab; return null;
                     case "get_ToolBoxItems": return Automation.Make<ToolBoxItems>(delegate(string m, object[] a)
                     {
@@ -98,7 +93,6 @@ namespace VisualStudioHost
                             tab.Items.Add(item);
                             return null;
                         }
-                        if (m == "get_Count") return tab.Items.Count;
                         throw Automation.Unknown(m);
                     });
                 }
