@@ -84,6 +84,14 @@ namespace PlotPad.Tests
             return null;
         }
 
+        /// <summary>The line on the pad that shows user messages.</summary>
+        public Label Message()
+        {
+            foreach (Control c in Pad.Controls)
+                if (c is Label) return (Label)c;
+            return null;
+        }
+
         /// <summary>Calls a protected On... method of a control as WinForms would.</summary>
         public static void Raise(Control control, string method, EventArgs e)
         {

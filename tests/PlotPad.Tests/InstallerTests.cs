@@ -42,7 +42,7 @@ namespace PlotPad.Tests
         }
 
         /// <summary>Runs the host, closing the message box that Commit shows; gives its text.</summary>
-        private static string Host(params string[] args)
+        private static string RunHost(params string[] args)
         {
             string shown = null;
             Timer timer = new Timer();
@@ -67,14 +67,14 @@ namespace PlotPad.Tests
         [Fact]
         public void EvaluationKeyInstallsOnceAndUninstallKeepsTheFirstInstallMark()
         {
-            string message = Host("/SerialKey=EVAL", "/installtarget=" + Path.GetTempPath(), Dll);
+            string message = RunHost("/SerialKey=EVAL", "/installtarget=" + Path.GetTempPath(), Dll);
             Assert.Contains("This evaluation version is valid for 30 days.", message);
             RegistryKey key = Registry.LocalMachine.OpenSubKey(KeyPath);
             for (int i = 0; i < 16; i++)
                 Assert.Equal((long)"EVALEVALEVALEVAL"[i], Convert.ToInt64(key.GetValue("[" + i + "]")));
             object mark = key.GetValue("UserBackColor");
 
-            Host("/SerialKey=EVAL", "/installtarget=" + Path.GetTempPath(), Dll);
+            RunHost("/SerialKey=EVAL", "/installtarget=" + Path.GetTempPath(), Dll);
             Assert.Equal(mark, Registry.LocalMachine.OpenSubKey(KeyPath).GetValue("UserBackColor"));
 
             Assert.Equal(0, InstallerHost.Program.Main(new[] { "/u", Dll }));

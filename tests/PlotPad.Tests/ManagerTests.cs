@@ -87,7 +87,7 @@ namespace PlotPad.Tests
                 Assert.Equal(2, plot.Data.TupelList.Count);
                 Assert.Equal(4.25, plot.Data.TupelList[1].YValue);
                 Assert.Equal(new DateTime(2020, 1, 2, 1, 0, 0), plot.Data.TupelList[1].Time);
-                Assert.Equal("Plot loaded.", host.Find<Label>(host.Pad).Text);
+                Assert.Equal("Plot loaded.", host.Message().Text);
 
                 Assert.Throws<FileNotFoundException>(() => host.Pad.Manager.LoadPlot(TempFile(".ppp")));
             }

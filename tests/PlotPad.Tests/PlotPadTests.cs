@@ -137,8 +137,7 @@ namespace PlotPad.Tests
                 string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".ppp");
                 plot.SaveToFile(file);
                 host.Pump(300);
-                Label label = host.Find<Label>(host.Pad);
-                foreach (Control c in host.Pad.Controls) if (c is Label) label = (Label)c;
+                Label label = host.Message();
                 Assert.True(label.Visible);
                 Assert.Equal("Plot saved.", label.Text);
                 Assert.True(label.Left > host.Pad.Manager.TotalTextWidthYAxis);
