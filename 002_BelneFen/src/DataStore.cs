@@ -46,7 +46,7 @@ namespace BelneFen
         private System.Threading.Timer checkstoragetimer;
         private TimerCallback mycallback;
         private int checkinterval = CheckSizeInterval;
-        private bool deletingenabled = false;
+        private bool deletingenabled = true;
         private float storagehysteresis = StorageHysteresis;
 
         // event handling for modifying the data
@@ -91,8 +91,8 @@ namespace BelneFen
             tstart = new DateTime(source.TStart.Ticks);
             tstop = new DateTime(source.TStop.Ticks);
             storagesize = source.StorageSize;
-            // The list is copied, so the two stores do not share one list object.
-            tupellist = new List<ITupel>(source.TupelList);
+            // The list and its points are copied, so the two stores share neither.
+            tupellist = source.TupelList.ConvertAll(p => (ITupel)new Tupel(p));
             minY = source.MinimumY;
             maxY = source.MaximumY;
             minX = source.MinimumX;
@@ -161,13 +161,10 @@ namespace BelneFen
             {
                 lock(tupellist)
                 {
-                    tupellist.Add(new Tupel(x, y));
+                    ITupel e = new Tupel(x, y);
+                    tupellist.Add(e);
+                    SetMinMax(e);
                 }
-
-                if (x < minX) minX = x;
-                if (x > maxX) maxX = x;
-                if (y < minY) minY = y;
-                if (y > maxY) maxY = y;
 
                 modified = true;
                 result = FireEvent();
@@ -200,11 +197,9 @@ namespace BelneFen
                 {
                     for(i=0; i<x.Length; i++)
                     {
-                        tupellist.Add(new Tupel(x[i], y[i]));
-                        if (x[i] < minX) minX = x[i];
-                        if (x[i] > maxX) maxX = x[i];
-                        if (y[i] < minY) minY = y[i];
-                        if (y[i] > maxY) maxY = y[i];
+                        ITupel e = new Tupel(x[i], y[i]);
+                        tupellist.Add(e);
+                        SetMinMax(e);
                     }
 
                     modified = true;
@@ -234,15 +229,11 @@ namespace BelneFen
             {
                 lock (tupellist)
                 {
-                    // Time-based points are stored with X = 0.0, and the X range is not updated.
-                    tupellist.Add(new Tupel(t, 0.0, y));
+                    // Time-based points are stored with X = 0.0.
+                    ITupel e = new Tupel(t, 0.0, y);
+                    tupellist.Add(e);
+                    SetMinMax(e);
                 }
-
-                if (y < minY) minY = y;
-                if (y > maxY) maxY = y;
-                // The first point sets the start, which before it is the earliest DateTime.
-                if (t < TStart || tupellist.Count == 1) tstart = t;
-                if (t > TStop) tstop = t;
 
                 modified = true;
                 result = FireEvent();
@@ -543,8 +534,8 @@ namespace BelneFen
                 // Trimming happens in batches. It starts only once the list exceeds StorageSize
                 // times the hysteresis, and then cuts back to StorageSize. For example, with a
                 // size of 10000 and a factor of 1.1, nothing is removed until there are 11001
-                // points, and then the oldest 1001 go. It waits until DeletingEnabled is true,
-                // which blocks this timer thread.
+                // points, and then the oldest 1001 go. While a plot draws (DeletingEnabled
+                // false), this timer thread waits.
                 if (tupellist.Count > storagesize * storagehysteresis)
                 {
                     while (!deletingenabled) ;

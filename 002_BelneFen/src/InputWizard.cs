@@ -432,7 +432,7 @@ namespace BelneFen
                             {
                                 // A failed range check leaves the editor open so the value can be
                                 // corrected.
-                                if (!CheckPrecision(currentscale.Min, numericTextBox1.Dvalue)) return;
+                                if (!CheckPrecision(numericTextBox1.Dvalue, currentscale.Max)) return;
                                 // Fit is cleared before the limit is written.
                                 currentscale.Fit = false;
                                 currentscale.Min = numericTextBox1.Dvalue;
@@ -442,7 +442,7 @@ namespace BelneFen
 						{
                             if (numericTextBox1.Dvalue > currentscale.Min)
                             {
-                                if (!CheckPrecision(numericTextBox1.Dvalue, currentscale.Max)) return;
+                                if (!CheckPrecision(currentscale.Min, numericTextBox1.Dvalue)) return;
                                 currentscale.Fit = false;
                                 currentscale.Max = numericTextBox1.Dvalue;
                             }   
@@ -493,7 +493,7 @@ namespace BelneFen
                             // The new minimum must stay below Maxticks; otherwise it is ignored.
                             if (dt.Ticks < currentscale.Maxticks)
                             {
-                                if (!CheckPrecision(currentscale.Minticks, dt.Ticks)) return;
+                                if (!CheckPrecision(dt.Ticks, currentscale.Maxticks)) return;
                                 currentscale.Fit = false;
                                 currentscale.Minticks = dt.Ticks;
                             }
@@ -503,7 +503,7 @@ namespace BelneFen
                             // The new maximum must stay above Minticks; otherwise it is ignored.
                             if (dt.Ticks > currentscale.Minticks)
                             {
-                                if (!CheckPrecision(dt.Ticks, currentscale.Maxticks)) return;
+                                if (!CheckPrecision(currentscale.Minticks, dt.Ticks)) return;
                                 currentscale.Fit = false;
                                 currentscale.Maxticks = dt.Ticks;
                             }

@@ -496,6 +496,10 @@ namespace BelneFen
                         }
                         else			// data and scales unmodified, copy buffer
                         {
+                            // under the plot-area clip that a drawn plot sets
+                            lock (manager) manager.GDIbuffer.Graphics.Clip = new System.Drawing.Region(new RectangleF(manager.TotalTextWidthYAxis, 0,
+                                manager.DisplayRect.Width - manager.TotalTextWidthYAxis, manager.DisplayRect.Height -
+                                (manager.Type == EPlotType.YX ? manager.TotalTextHeightXAxis : manager.TotalTextHeight_tAxis)));
                             manager.GDIbuffer.Graphics.DrawImage(mybitmap, 0, 0);
                             rc = 0;
                         }
@@ -1324,13 +1328,9 @@ namespace BelneFen
             // open second data file
             try
             {
-                // The name is cut at the first '.', so "run.v2.sty" becomes "run" plus the data
-                // extension. A name without '.' makes Remove throw, and then no data file is
-                // written.
-                index = filename.IndexOf(".");
-                filename = filename.Remove(index);
-
-                filename += Properties.Resources.PlotDataFileExtension;
+                // The data file is the style file's name with the data extension, so
+                // "run.v2.sty" gives "run.v2" plus the data extension.
+                filename = System.IO.Path.ChangeExtension(filename, Properties.Resources.PlotDataFileExtension);
 
                 outFile = new System.IO.FileStream(filename, System.IO.FileMode.Create);
                 bindatei = new System.IO.BinaryWriter(outFile);

@@ -83,8 +83,8 @@ namespace BelneFen
                 watchdog = value;                
                 if (timer != null)
                 { 
-                    // This only switches the timer on or off now. PaintStart enables it again at
-                    // the start of each paint.
+                    // This only switches the timer on or off now. Each paint arms it again while
+                    // Watchdog is true.
                     timer.Enabled = watchdog ; 
                 }
             }
@@ -437,9 +437,6 @@ namespace BelneFen
             gdibuffer.Graphics.CompositingMode = CompositingMode.SourceOver;
             gdibuffer.Graphics.CompositingQuality = CompositingQuality.HighSpeed;
             gdibuffer.Graphics.SmoothingMode = SmoothingMode.HighSpeed;
-            // From here on, the source manager holds the same BufferedGraphics as this one. Its
-            // setter fires the source manager's event.
-            manager.GDIbuffer = this.gdibuffer;
 
             ScalesX = new List<IScale>();;
             ScalesY = new List<IScale>();
@@ -458,8 +455,6 @@ namespace BelneFen
                 p.myModifyPlotEvent += new ModifyPlotEventHandler(OnModifyPlot );
                 plots.Add(p);
             }
-            marker = manager.Plots[0];
-            marker.Showplot = false;
             // die Zeiger soll die neuen Scales ansprechen!
             for (int i = 0; i < manager.Plots.Count; i++)
             {
@@ -476,6 +471,11 @@ namespace BelneFen
             this.timer = new System.Timers.Timer(painttimeout * 1000);
 			this.timer.Elapsed += new System.Timers.ElapsedEventHandler(timer_Elapsed);
 			this.timer.Enabled = false;            
+
+            // The copy's own first plot is its marker. Hiding it asks for a paint, which needs
+            // the paint thread and the timer above.
+            marker = plots[0];
+            marker.Showplot = false;
         }
         // transmits the new Size of the Plox to the child plots
         public void UpdateDrawingRegion( Graphics graphics , System.Drawing.Rectangle r )
@@ -573,9 +573,9 @@ namespace BelneFen
 				Monitor.Enter(locked);
                 try
                 {   
-                    // The watchdog is armed at the start of every paint, whatever the Watchdog
-                    // property says. The outer finally disarms it.
-                    timer.Enabled = true; //Watchguard starten                    
+                    // The watchdog is armed at the start of every paint while Watchdog is true.
+                    // The outer finally disarms it.
+                    timer.Enabled = watchdog; //Watchguard starten                    
                     timeout = false; //Watchguard zurücksetzen!          
                     ispainting = true;   
                     // ~~~~~~~ Some Preparation Work ~~~~~~
@@ -974,12 +974,10 @@ namespace BelneFen
             // =========================================================================
             try
             {
-                // The data file name is cut at the first '.' anywhere in the path, e.g.
-                // plots\curve.ppp becomes plots\curve plus the data extension. With no '.' in the
-                // path, Remove(-1) throws and the method returns null.
-                int i = filename.IndexOf(".");         
-                filename = filename.Remove(i);
-                filename += Properties.Resources.PlotDataFileExtension; // added data filename for datafile
+                // The data file is the style file's name with the data extension, e.g.
+                // plots\curve.ppp gives plots\curve.ppd.
+                int i;
+                filename = Path.ChangeExtension(filename, Properties.Resources.PlotDataFileExtension); // added data filename for datafile
                 
                 file = new FileStream(filename, FileMode.Open);
                 reader = new BinaryReader(file);
@@ -1198,11 +1196,15 @@ namespace BelneFen
             switch (type)
             {
                 case (EPlotType.YX ) :                                        
-                    xmax_ = (xmax - scalesX[0].Origin)/scalesX[0].Scalefactor;
-                    xmin_ = (xmin - scalesX[0].Origin)/scalesX[0].Scalefactor;                    
-
-                    ymax_ = (ymax - scalesY[0].Origin)/scalesY[0].Scalefactor;
-                    ymin_ = (ymin - scalesY[0].Origin)/scalesY[0].Scalefactor;
+                    // The window is converted as SetMarker converts the point.
+                    if (scalesX[0].Log) xmax_ = Math.Pow(10, (scalesX[0].Origin - xmax)/scalesX[0].Scalefactor);
+                    else xmax_ = (xmax - scalesX[0].Origin)/scalesX[0].Scalefactor;
+                    if (scalesX[0].Log) xmin_ = Math.Pow(10, (scalesX[0].Origin - xmin)/scalesX[0].Scalefactor);
+                    else xmin_ = (xmin - scalesX[0].Origin)/scalesX[0].Scalefactor;
+                    if (scalesY[0].Log) ymax_ = Math.Pow(10, (scalesY[0].Origin - ymax)/scalesY[0].Scalefactor);
+                    else ymax_ = (ymax - scalesY[0].Origin)/scalesY[0].Scalefactor;
+                    if (scalesY[0].Log) ymin_ = Math.Pow(10, (scalesY[0].Origin - ymin)/scalesY[0].Scalefactor);
+                    else ymin_ = (ymin - scalesY[0].Origin)/scalesY[0].Scalefactor;
                     // locate points to be deleted
                     for (i = 0; i < plots[0].Data.TupelList.Count; i++)
                     {
@@ -1219,8 +1221,10 @@ namespace BelneFen
                     }
                     break;
                 case (EPlotType.Yt) :
-                    ymax_ = (ymax - scalesY[0].Origin)/scalesY[0].Scalefactor;
-                    ymin_ = (ymin - scalesY[0].Origin)/scalesY[0].Scalefactor;
+                    if (scalesY[0].Log) ymax_ = Math.Pow(10, (scalesY[0].Origin - ymax)/scalesY[0].Scalefactor);
+                    else ymax_ = (ymax - scalesY[0].Origin)/scalesY[0].Scalefactor;
+                    if (scalesY[0].Log) ymin_ = Math.Pow(10, (scalesY[0].Origin - ymin)/scalesY[0].Scalefactor);
+                    else ymin_ = (ymin - scalesY[0].Origin)/scalesY[0].Scalefactor;
 
                     t_min = new DateTime ( (long) ((xmin - scalest[0] .Origin)/scalest[0].Scalefactor));
                     t_max = new DateTime ( (long) ((xmax - scalest[0].Origin)/scalest[0].Scalefactor));
@@ -1266,7 +1270,7 @@ namespace BelneFen
         private void OnModifyPlot  (object sender, EventArgs e)
         {
             // Any change in a subscribed plot marks the manager modified. With AutoRefresh on, it
-            // also starts a repaint, which is dropped if a paint is running.
+            // also starts a repaint, which runs once more if a paint is running.
             modified = true;
             if (autorefresh) Paint(this, EventArgs.Empty);
         }

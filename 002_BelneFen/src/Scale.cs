@@ -474,6 +474,8 @@ namespace BelneFen
 			{	return this.fit;	}
 			set
 			{	
+				// The paint thread fits the scale under this lock; limits set meanwhile wait.
+				lock( this.manager )
 				if( value != this.fit )
 				{
 					this.fit = value;
@@ -518,10 +520,10 @@ namespace BelneFen
 			{	return this.min;	}
 			set
 			{	
-				// The guard tests the current min and max, not the new value. Once min is no
-				// longer below max, every further set is ignored. Example: with min 5 and max 3,
-				// setting Min = 1 is rejected.
-				if( value != this.min && this.min < this.max )
+				// A new minimum is taken only below the maximum. Example: with min 1 and max 3,
+				// setting Min = 5 is rejected.
+				lock( this.manager )
+				if( value != this.min && value < this.max )
 				{
 					this.min = value;
 					this.modified = true;
@@ -539,9 +541,9 @@ namespace BelneFen
 			{	return this.max; } 
 			set
 			{	
-				// Same rule as Min: the new value is accepted only while the current max is above
-				// the current min.
-				if( value != this.max && this.max > this.min )
+				// Same rule as Min: a new maximum is taken only above the minimum.
+				lock( this.manager )
+				if( value != this.max && value > this.min )
 				{
 					this.max = value;
 					this.modified = true;
@@ -559,7 +561,8 @@ namespace BelneFen
 			{	return this.minticks;	}
 			set
 			{	
-				if( value != this.minticks && this.minticks < this.maxticks )
+				lock( this.manager )
+				if( value != this.minticks && value < this.maxticks )
 				{
 					this.minticks = value;
 					this.modified = true;
@@ -577,7 +580,8 @@ namespace BelneFen
 			{	return this.maxticks;	}
 			set
 			{	
-				if( value != this.maxticks && this.maxticks > this.minticks )
+				lock( this.manager )
+				if( value != this.maxticks && value > this.minticks )
 				{
 					this.maxticks = value;
 					this.modified = true;

@@ -36,20 +36,64 @@ namespace PlotPad.Tests
             }
         }
 
-        [Fact]
-        public void ChangeAndDeleteRefuseAnIndexOutsideTheList()
+        [Theory]
+        [InlineData("pair")]
+        [InlineData("array")]
+        [InlineData("time")]
+        public void FittedAxesSpanThePointsOfEachAddDataForm(string form)
         {
-            DataStore data = new DataStore();
-            data.DeletingEnabled = true;
-            data.AddData(1, 1);
-            data.AddData(2, 2);
-            Assert.Equal(-1, data.ChangeTupel(2, new Tupel(0, 0)));
-            Assert.Equal(-1, data.ChangeTupel(-1, DateTime.Now, 0, 0));
-            Assert.Equal(-1, data.DeleteTupel(2));
-            Assert.Equal(0, data.ChangeTupel(1, new Tupel(9, 9)));
-            Assert.Equal(9, data.MaximumX);
-            Assert.Equal(0, data.DeleteTupel(0));
-            Assert.Single(data.TupelList);
+            using (Host host = new Host().Show())
+            {
+                IPlotManager manager = host.Pad.Manager;
+                if (form == "time") manager.Type = EPlotType.Yt;
+                IDataStore data = manager.AddPlot("d").Data;
+                DateTime start = new DateTime(2022, 5, 6);
+                double[] x = { 100, 150, 200 }, y = { 50, 40, 60 };
+                if (form == "array") data.AddData(x, y);
+                else for (int i = 0; i < 3; i++)
+                    if (form == "pair") data.AddData(x[i], y[i]);
+                    else data.AddData(start.AddSeconds(i), y[i]);
+                manager.Refresh();
+                host.Pump(300);
+                Assert.Equal(40, manager.ScalesY[0].Min);
+                Assert.Equal(60, manager.ScalesY[0].Max);
+                if (form == "time")
+                    Assert.Equal(start.Ticks, manager.Scalest[0].Minticks);
+                else
+                {
+                    Assert.Equal(100, manager.ScalesX[0].Min);
+                    Assert.Equal(200, manager.ScalesX[0].Max);
+                }
+            }
+        }
+
+        [Fact]
+        public void AStoreNeverPaintedIsChangedDeletedAndCopiedApart()
+        {
+            using (Host host = new Host())
+            {
+                host.Pad.Manager.PaintingEnabled = false;
+                IPlot plot = host.Pad.Manager.AddPlot("d");
+                IDataStore data = plot.Data;
+                data.AddData(1, 1);
+                data.AddData(2, 2);
+                Assert.Equal(-1, data.ChangeTupel(2, new Tupel(0, 0)));
+                Assert.Equal(-1, data.ChangeTupel(-1, DateTime.Now, 0, 0));
+                Assert.Equal(0, data.ChangeTupel(1, new Tupel(9, 9)));
+                Assert.Equal(9, data.MaximumX);
+
+                DataStore copy = new DataStore(data);
+                data.ChangeTupel(1, DateTime.Now, 9, 99);
+                Assert.Equal(9, copy.TupelList[1].YValue);
+
+                int deleted = 0;
+                Thread delete = new Thread(() => deleted = data.DeleteTupel(2)) { IsBackground = true };
+                delete.Start();
+                Assert.True(delete.Join(5000));
+                Assert.Equal(-1, deleted);
+                Assert.Equal(0, data.DeleteTupel(0));
+                Assert.Single(data.TupelList);
+            }
         }
 
         [Fact]
@@ -68,22 +112,24 @@ namespace PlotPad.Tests
         [Fact]
         public void StorageIsTrimmedOnlyPastItsHysteresis()
         {
-            int interval = DataStore.CheckSizeInterval;
-            DataStore.CheckSizeInterval = 20;
-            DataStore data = new DataStore();
-            DataStore.CheckSizeInterval = interval;
-            data.DeletingEnabled = true;
-            data.StorageSize = 10;
-            for (int i = 0; i < 11; i++) data.AddData(i, i);
-            Thread.Sleep(200);
-            Assert.Equal(11, data.TupelList.Count);
-            data.AddData(11, 11);
-            Thread.Sleep(200);
-            Assert.Equal(10, data.TupelList.Count);
-            Assert.Equal(2, data.MinimumX);
-            data.StorageSize = 3;
-            Assert.Equal(DataStore.MinStorageSize, data.StorageSize);
-            data.Dispose();
+            using (Host host = new Host())
+            {
+                host.Pad.Manager.PaintingEnabled = false;
+                int interval = DataStore.CheckSizeInterval;
+                DataStore.CheckSizeInterval = 20;
+                IDataStore data = host.Pad.Manager.AddPlot("d").Data;
+                DataStore.CheckSizeInterval = interval;
+                data.StorageSize = 10;
+                for (int i = 0; i < 11; i++) data.AddData(i, i);
+                Thread.Sleep(200);
+                Assert.Equal(11, data.TupelList.Count);
+                data.AddData(11, 11);
+                Thread.Sleep(200);
+                Assert.Equal(10, data.TupelList.Count);
+                Assert.Equal(2, data.MinimumX);
+                data.StorageSize = 3;
+                Assert.Equal(DataStore.MinStorageSize, data.StorageSize);
+            }
         }
 
         [Fact]

@@ -3,6 +3,7 @@ using System.Drawing;
 using System.IO;
 using System.Reflection;
 using System.Runtime.Serialization.Formatters.Binary;
+using System.Threading;
 using System.Windows.Forms;
 using BelneFen;
 using Xunit;
@@ -14,8 +15,9 @@ namespace PlotPad.Tests
     {
         private static string TempFile(string extension)
         {
-            // The library cuts file names at the first '.', so the folder must have none.
-            return Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + extension);
+            // A new folder whose name holds a '.', which the data file's name must keep.
+            string folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".d")).FullName;
+            return Path.Combine(folder, "curve" + extension);
         }
 
         [Theory]
@@ -73,6 +75,7 @@ namespace PlotPad.Tests
                 plot.Data.AddData(new Tupel(t.AddHours(1), 3, 4.25));
                 plot.SaveToFile(file);
             }
+            Assert.True(File.Exists(Path.ChangeExtension(file, ".ppd")));
             using (Host host = new Host().Show())
             {
                 host.Pad.Manager.LoadPlot(file);
@@ -90,6 +93,25 @@ namespace PlotPad.Tests
                 Assert.Equal("Plot loaded.", host.Message().Text);
 
                 Assert.Throws<FileNotFoundException>(() => host.Pad.Manager.LoadPlot(TempFile(".ppp")));
+            }
+        }
+
+        [Fact]
+        public void AMarkerOnLogAxesIsDeletedAtItsPoint()
+        {
+            using (Host host = new Host().Show())
+            {
+                IPlotManager manager = host.Pad.Manager;
+                IPlot plot = manager.AddPlot("p");
+                for (int i = 1; i <= 100; i++) plot.Data.AddData(i, i * i);
+                manager.ScalesX[0].Log = true;
+                manager.ScalesY[0].Log = true;
+                manager.Refresh();
+                host.Pump(300);
+                manager.SetMarker(new Point(250, 150));
+                Assert.Single(manager.Plots[0].Data.TupelList);
+                manager.DeleteMarker(new Point(250, 150));
+                Assert.Empty(manager.Plots[0].Data.TupelList);
             }
         }
 
@@ -116,21 +138,60 @@ namespace PlotPad.Tests
         }
 
         [Fact]
-        public void ACopyDrawsTheSamePlotsOnAnotherSurface()
+        public void ACopyDrawsTheSamePlotsOnAnotherSurfaceAndLeavesItsSourceAlone()
         {
             using (Host host = new Host().Show())
             {
-                PlotPadTests.AddSine(host.Pad.Manager, Color.Red);
+                IPlotManager manager = host.Pad.Manager;
+                PlotPadTests.AddSine(manager, Color.Red);
+                manager.Plots[0].PlotStyle.MarkerColor = Color.Magenta;
+                manager.Plots[0].PlotStyle.MarkerSize = 12;
                 host.Pump(300);
+                manager.SetMarker(new Point(250, 150));
                 Bitmap bitmap = new Bitmap(300, 200);
-                PlotManager copy = new PlotManager(Graphics.FromImage(bitmap), new Rectangle(0, 0, 300, 200), host.Pad.Manager);
+                PlotManager copy = new PlotManager(Graphics.FromImage(bitmap), new Rectangle(0, 0, 300, 200), manager);
                 copy.Refresh();
-                while (copy.IsPainting || copy.Modified) System.Threading.Thread.Sleep(20);
+                while (copy.IsPainting || copy.Modified) Thread.Sleep(20);
                 int red = 0;
                 for (int x = 0; x < 300; x++)
                     for (int y = 0; y < 200; y++)
                         if (bitmap.GetPixel(x, y).ToArgb() == Color.Red.ToArgb()) red++;
                 Assert.True(red > 100);
+                copy.SetMarker(new Point(100, 100));
+                Assert.Single(manager.Plots[0].Data.TupelList);
+
+                manager.Refresh();
+                host.Pump(500);
+                Assert.True(host.Count(Color.Red, new Rectangle(320, 0, 180, 400)) > 20);
+                Assert.True(host.Count(Color.Magenta, new Rectangle(243, 143, 14, 14)) > 10);
+            }
+        }
+
+        [Fact]
+        public void APlotCopiedFromItsBufferKeepsOffTheAxesNumbers()
+        {
+            using (Host host = new Host().Show())
+            {
+                IPlotManager manager = host.Pad.Manager;
+                PlotPadTests.AddSine(manager, Color.Red);
+                manager.ScalesX[0].Fit = false;
+                manager.ScalesX[0].Min = 2;
+                manager.ScalesX[0].Max = 6;
+                manager.ScalesY[0].Fit = false;
+                manager.ScalesY[0].Min = -5;
+                manager.ScalesY[0].Max = 5;
+                manager.Refresh();
+                host.Pump(500);
+                Rectangle numbersX = new Rectangle(0, host.Pad.Height - (int)manager.TotalTextHeightXAxis, host.Pad.Width, (int)manager.TotalTextHeightXAxis);
+                Rectangle numbersY = new Rectangle(0, 0, (int)manager.TotalTextWidthYAxis, host.Pad.Height);
+                Assert.True(host.Count(Color.Red) > 200);
+                Assert.Equal(0, host.Count(Color.Red, numbersX) + host.Count(Color.Red, numbersY));
+
+                manager.Backcolor = Color.LightYellow;
+                manager.Paint(this, EventArgs.Empty);
+                host.Pump(500);
+                Assert.True(host.Count(Color.LightYellow) > 1000);
+                Assert.Equal(0, host.Count(Color.Red, numbersX) + host.Count(Color.Red, numbersY));
             }
         }
 
@@ -220,12 +281,15 @@ namespace PlotPad.Tests
                 host.Pump(300);
                 Assert.Equal(0, x.Min);
                 Assert.Equal(20, x.Max);
-                // Once Min is not below Max, neither limit takes a new value.
+                // A minimum not below the maximum is refused; valid limits after it are taken.
                 x.Min = 30;
-                x.Max = 50;
-                x.Min = 10;
-                Assert.Equal(30, x.Min);
+                x.Max = -5;
+                Assert.Equal(0, x.Min);
                 Assert.Equal(20, x.Max);
+                x.Min = 1;
+                x.Max = 9;
+                Assert.Equal(1, x.Min);
+                Assert.Equal(9, x.Max);
 
                 IScale y = manager.ScalesY[0];
                 y.Log = true;
@@ -241,6 +305,43 @@ namespace PlotPad.Tests
                 host.Pump(300);
                 Assert.True(y.Log);
                 Assert.Equal(1000, y.Max);
+            }
+        }
+
+        /// <summary>A store that answers slowly the first time a paint fits an axis to it.</summary>
+        private class SlowStore : DataStore, IDataStore
+        {
+            public readonly ManualResetEvent Asked = new ManualResetEvent(false);
+
+            public new double MinimumX
+            {
+                get
+                {
+                    if (!Asked.WaitOne(0)) { Asked.Set(); Thread.Sleep(300); }
+                    return base.MinimumX;
+                }
+            }
+        }
+
+        [Fact]
+        public void LimitsSetWhileAPaintFitsTheAxisAreKept()
+        {
+            using (Host host = new Host().Show())
+            {
+                IPlotManager manager = host.Pad.Manager;
+                manager.AutoRefresh = true;
+                SlowStore data = new SlowStore();
+                data.AddData(new double[] { 0, 5, 10 }, new double[] { 1, 2, 3 });
+                ((PlotManager)manager).AddPlot((IDataStore)data);
+                manager.Refresh();
+                Assert.True(data.Asked.WaitOne(5000));
+                IScale x = manager.ScalesX[0];
+                x.Fit = false;
+                x.Min = 2;
+                x.Max = 6;
+                host.Pump(1000);
+                Assert.Equal(2, x.Min);
+                Assert.Equal(6, x.Max);
             }
         }
 
@@ -304,7 +405,7 @@ namespace PlotPad.Tests
         }
 
         [Fact]
-        public void WatchdogStopsAPaintThatRunsPastItsTimeOut()
+        public void WatchdogStopsAPaintThatRunsPastItsTimeOutOnlyWhileSwitchedOn()
         {
             using (Host host = new Host().Show())
             {
@@ -312,17 +413,27 @@ namespace PlotPad.Tests
                 manager.AutoRefresh = false;
                 IPlot plot = manager.AddPlot("many");
                 plot.PlotStyle.MarkerType = EMarkerType.Circle;
-                int n = 5000000;
+                int n = 1000000;
                 double[] x = new double[n], y = new double[n];
                 for (int i = 0; i < n; i++) { x[i] = i; y[i] = i % 100; }
                 plot.Data.AddData(x, y);
                 manager.PaintTimeOut = 1;
-                System.Diagnostics.Stopwatch watch = System.Diagnostics.Stopwatch.StartNew();
+
+                manager.Watchdog = false;
+                System.Diagnostics.Stopwatch full = System.Diagnostics.Stopwatch.StartNew();
                 manager.Refresh();
-                host.Pump(1500);
+                host.Pump(300);
+                full.Stop();
+                Assert.False(manager.TimeOut);
+
+                manager.Watchdog = true;
+                System.Diagnostics.Stopwatch cut = System.Diagnostics.Stopwatch.StartNew();
+                manager.Refresh();
+                host.Pump(300);
+                cut.Stop();
+                host.Pump(300);
                 Assert.True(manager.TimeOut);
-                // Drawn in full, these points take several times longer.
-                Assert.True(watch.ElapsedMilliseconds < 3000);
+                Assert.True(cut.ElapsedMilliseconds < full.ElapsedMilliseconds);
             }
         }
     }

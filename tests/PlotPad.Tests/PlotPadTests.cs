@@ -84,15 +84,38 @@ namespace PlotPad.Tests
             }
         }
 
-        /// <summary>Clicks the lower half of the Y axis and enters the text in the editor.</summary>
-        private static void Type(Host host, string text)
+        [Fact]
+        public void AxisEditorClosesOnTheUnchangedValueAndStaysOpenForARangeTooNarrowToShow()
+        {
+            using (Host host = new Host().Show())
+            {
+                IPlotManager manager = host.Pad.Manager;
+                AddSine(manager, Color.Red);
+                host.Pump(500);
+                Assert.False(Type(host, null).Visible);
+
+                IScale y = manager.ScalesY[0];
+                y.Fit = false;
+                y.Min = 0;
+                y.Max = 20;
+                Assert.True(Type(host, 19.99999999999999.ToString("R")).Visible);
+                Assert.Equal(0, y.Min);
+            }
+        }
+
+        /// <summary>
+        /// Clicks the lower half of the Y axis and enters the text, or leaves the shown value, in
+        /// the editor.
+        /// </summary>
+        private static NumericTextBox Type(Host host, string text)
         {
             Host.Raise(host.Pad, "OnMouseClick", new MouseEventArgs(MouseButtons.Left, 1, 5, host.Pad.Height - 60, 0));
             NumericTextBox box = host.Find<NumericTextBox>(host.Pad);
             Assert.True(box.Visible);
-            box.Text = text;
+            if (text != null) box.Text = text;
             Host.Raise(box, "OnKeyPress", new KeyPressEventArgs('\r'));
             host.Pump(300);
+            return box;
         }
 
         [Fact]
