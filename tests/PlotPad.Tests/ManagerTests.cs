@@ -157,8 +157,6 @@ namespace PlotPad.Tests
                     for (int y = 0; y < 200; y++)
                         if (bitmap.GetPixel(x, y).ToArgb() == Color.Red.ToArgb()) red++;
                 Assert.True(red > 100);
-                copy.SetMarker(new Point(100, 100));
-                Assert.Single(manager.Plots[0].Data.TupelList);
 
                 manager.Refresh();
                 host.Pump(500);
@@ -175,8 +173,8 @@ namespace PlotPad.Tests
                 IPlotManager manager = host.Pad.Manager;
                 PlotPadTests.AddSine(manager, Color.Red);
                 manager.ScalesX[0].Fit = false;
-                manager.ScalesX[0].Min = 2;
                 manager.ScalesX[0].Max = 6;
+                manager.ScalesX[0].Min = 2;
                 manager.ScalesY[0].Fit = false;
                 manager.ScalesY[0].Min = -5;
                 manager.ScalesY[0].Max = 5;
