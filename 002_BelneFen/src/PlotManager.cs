@@ -1144,11 +1144,8 @@ namespace BelneFen
                         // 50, Scalefactor 10 and loc.X 150 give 10. For a log scale, the value is
                         // 10^((Origin - pixel) / Scalefactor), e.g. Origin 400, loc.Y 200 and
                         // Scalefactor 100 give 100.
-                        if (scalesX[0].Log) xval = Math.Pow ( 10, (scalesX[0].Origin - loc.X)/ scalesX[0].Scalefactor);
-                        else xval = (loc.X - scalesX[0].Origin)/ scalesX[0].Scalefactor;						
-						
-                        if (scalesY[0].Log) yval = Math.Pow ( 10, (scalesY[0].Origin - loc.Y)/ scalesY[0].Scalefactor);
-                        else yval = (loc.Y - scalesY[0].Origin)/ scalesY[0].Scalefactor;
+                        xval = ToValue(scalesX[0], loc.X);
+                        yval = ToValue(scalesY[0], loc.Y);
 						
                         AddData(0, new Tupel(xval,yval));                        						
                         marker.Showplot = true;
@@ -1156,8 +1153,7 @@ namespace BelneFen
 						
                         break;
                     case (EPlotType.Yt ) :
-                        if (scalesY[0].Log) yval = Math.Pow ( 10, (scalesY[0].Origin - loc.Y)/ scalesY[0].Scalefactor);
-                        else yval = (loc.Y - scalesY[0].Origin)/ scalesY[0].Scalefactor;
+                        yval = ToValue(scalesY[0], loc.Y);
 						
                         // The pixel offset is converted to DateTime ticks. A result outside the
                         // DateTime range throws and is reported.
@@ -1196,15 +1192,11 @@ namespace BelneFen
             switch (type)
             {
                 case (EPlotType.YX ) :                                        
-                    // The window is converted as SetMarker converts the point.
-                    if (scalesX[0].Log) xmax_ = Math.Pow(10, (scalesX[0].Origin - xmax)/scalesX[0].Scalefactor);
-                    else xmax_ = (xmax - scalesX[0].Origin)/scalesX[0].Scalefactor;
-                    if (scalesX[0].Log) xmin_ = Math.Pow(10, (scalesX[0].Origin - xmin)/scalesX[0].Scalefactor);
-                    else xmin_ = (xmin - scalesX[0].Origin)/scalesX[0].Scalefactor;
-                    if (scalesY[0].Log) ymax_ = Math.Pow(10, (scalesY[0].Origin - ymax)/scalesY[0].Scalefactor);
-                    else ymax_ = (ymax - scalesY[0].Origin)/scalesY[0].Scalefactor;
-                    if (scalesY[0].Log) ymin_ = Math.Pow(10, (scalesY[0].Origin - ymin)/scalesY[0].Scalefactor);
-                    else ymin_ = (ymin - scalesY[0].Origin)/scalesY[0].Scalefactor;
+                    xmax_ = ToValue(scalesX[0], xmax);
+                    xmin_ = ToValue(scalesX[0], xmin);
+
+                    ymax_ = ToValue(scalesY[0], ymax);
+                    ymin_ = ToValue(scalesY[0], ymin);
                     // locate points to be deleted
                     for (i = 0; i < plots[0].Data.TupelList.Count; i++)
                     {
@@ -1221,10 +1213,8 @@ namespace BelneFen
                     }
                     break;
                 case (EPlotType.Yt) :
-                    if (scalesY[0].Log) ymax_ = Math.Pow(10, (scalesY[0].Origin - ymax)/scalesY[0].Scalefactor);
-                    else ymax_ = (ymax - scalesY[0].Origin)/scalesY[0].Scalefactor;
-                    if (scalesY[0].Log) ymin_ = Math.Pow(10, (scalesY[0].Origin - ymin)/scalesY[0].Scalefactor);
-                    else ymin_ = (ymin - scalesY[0].Origin)/scalesY[0].Scalefactor;
+                    ymax_ = ToValue(scalesY[0], ymax);
+                    ymin_ = ToValue(scalesY[0], ymin);
 
                     t_min = new DateTime ( (long) ((xmin - scalest[0] .Origin)/scalest[0].Scalefactor));
                     t_max = new DateTime ( (long) ((xmax - scalest[0].Origin)/scalest[0].Scalefactor));
@@ -1267,6 +1257,14 @@ namespace BelneFen
             else return null;
         }
 
+        /// <summary>
+        /// The value at a pixel of a scale, in its log or linear form (see SetMarker).
+        /// </summary>
+        private static double ToValue(IScale scale, int pixel)
+        {
+            if (scale.Log) return Math.Pow(10, (scale.Origin - pixel) / scale.Scalefactor);
+            return (pixel - scale.Origin) / scale.Scalefactor;
+        }
         private void OnModifyPlot  (object sender, EventArgs e)
         {
             // Any change in a subscribed plot marks the manager modified. With AutoRefresh on, it

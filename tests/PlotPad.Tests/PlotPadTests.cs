@@ -65,7 +65,7 @@ namespace PlotPad.Tests
         }
 
         [Fact]
-        public void AxisEditorAppliesATypedMinimumAndIgnoresOneNotBelowTheMaximum()
+        public void AxisEditorAppliesATypedOrUnchangedMinimumAndRefusesOnesThatLeaveNoRange()
         {
             using (Host host = new Host().Show())
             {
@@ -81,21 +81,10 @@ namespace PlotPad.Tests
 
                 Type(host, (max + 1).ToString());
                 Assert.Equal(-20, y.Min);
-            }
-        }
 
-        [Fact]
-        public void AxisEditorClosesOnTheUnchangedValueAndStaysOpenForARangeTooNarrowToShow()
-        {
-            using (Host host = new Host().Show())
-            {
-                IPlotManager manager = host.Pad.Manager;
-                AddSine(manager, Color.Red);
-                host.Pump(500);
                 Assert.False(Type(host, null).Visible);
 
-                IScale y = manager.ScalesY[0];
-                y.Fit = false;
+                // A range narrower than the precision leaves the editor open.
                 y.Min = 0;
                 y.Max = 20;
                 Assert.True(Type(host, 19.99999999999999.ToString("R")).Visible);
