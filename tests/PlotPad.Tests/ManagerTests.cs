@@ -402,6 +402,18 @@ namespace PlotPad.Tests
             }
         }
 
+        /// <summary>A point that takes a millisecond to read its y value, so a paint is slow on any machine.</summary>
+        private class SlowTupel : Tupel, ITupel
+        {
+            public SlowTupel(ITupel source) : base(source) { }
+
+            public new double YValue
+            {
+                get { Thread.Sleep(1); return base.YValue; }
+                set { base.YValue = value; }
+            }
+        }
+
         [Fact]
         public void WatchdogStopsAPaintThatRunsPastItsTimeOutOnlyWhileSwitchedOn()
         {
@@ -409,12 +421,12 @@ namespace PlotPad.Tests
             {
                 IPlotManager manager = host.Pad.Manager;
                 manager.AutoRefresh = false;
-                IPlot plot = manager.AddPlot("many");
-                plot.PlotStyle.MarkerType = EMarkerType.Circle;
-                int n = 1000000;
+                IPlot plot = manager.AddPlot("slow");
+                int n = 1500;
                 double[] x = new double[n], y = new double[n];
                 for (int i = 0; i < n; i++) { x[i] = i; y[i] = i % 100; }
                 plot.Data.AddData(x, y);
+                for (int i = 0; i < n; i++) plot.Data.TupelList[i] = new SlowTupel(plot.Data.TupelList[i]);
                 manager.PaintTimeOut = 1;
 
                 manager.Watchdog = false;
@@ -423,6 +435,7 @@ namespace PlotPad.Tests
                 host.Pump(300);
                 full.Stop();
                 Assert.False(manager.TimeOut);
+                Assert.True(full.ElapsedMilliseconds >= 2000);
 
                 manager.Watchdog = true;
                 System.Diagnostics.Stopwatch cut = System.Diagnostics.Stopwatch.StartNew();
