@@ -17,6 +17,8 @@ namespace PlotPad.Tests
     {
         public readonly Form Form = new Form();
         public readonly BelneFen.PlotPad Pad = new BelneFen.PlotPad();
+        private static readonly System.Reflection.FieldInfo Painting =
+            typeof(PlotManager).GetField("painting", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
 
         public Host()
         {
@@ -34,11 +36,14 @@ namespace PlotPad.Tests
             return this;
         }
 
-        /// <summary>Runs the message loop for a while and waits for the paint thread.</summary>
+        /// <summary>
+        /// Runs the message loop for a while and waits for the paint thread, also for a paint that
+        /// is asked for and not yet begun, or that runs once more after the current one.
+        /// </summary>
         public void Pump(int ms)
         {
             Stopwatch watch = Stopwatch.StartNew();
-            while (watch.ElapsedMilliseconds < ms || Pad.Manager.IsPainting)
+            while (watch.ElapsedMilliseconds < ms || Pad.Manager.IsPainting || (bool)Painting.GetValue(Pad.Manager))
             {
                 Application.DoEvents();
                 System.Threading.Thread.Sleep(20);
