@@ -555,6 +555,9 @@ namespace BelneFen
             lock (paintlock)
             {
                 painting = repaint && paintingenabled && !disposed;
+                // The paint asked for meanwhile may bring a change that this paint's Update did
+                // not see and whose modified flag it then cleared, so it redraws in full.
+                if (repaint) modified = true;
                 repaint = false;
                 return painting;
             }

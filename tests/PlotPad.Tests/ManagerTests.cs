@@ -306,16 +306,21 @@ namespace PlotPad.Tests
             }
         }
 
-        /// <summary>A store that answers slowly the first time a paint fits an axis to it.</summary>
+        /// <summary>
+        /// A store that answers slowly when a paint asks for its MinimumX the SlowAsk-th time. A
+        /// paint fits the X axis twice, and each fit asks twice.
+        /// </summary>
         private class SlowStore : DataStore, IDataStore
         {
             public readonly ManualResetEvent Asked = new ManualResetEvent(false);
+            public int SlowAsk = 1;
+            private int asks;
 
             public new double MinimumX
             {
                 get
                 {
-                    if (!Asked.WaitOne(0)) { Asked.Set(); Thread.Sleep(300); }
+                    if (++asks == SlowAsk) { Asked.Set(); Thread.Sleep(300); }
                     return base.MinimumX;
                 }
             }
@@ -340,6 +345,26 @@ namespace PlotPad.Tests
                 host.Pump(1000);
                 Assert.Equal(2, x.Min);
                 Assert.Equal(6, x.Max);
+            }
+        }
+
+        [Fact]
+        public void DataAddedWhileAPaintFitsTheAxesIsFittedByTheNextPaint()
+        {
+            using (Host host = new Host().Show())
+            {
+                IPlotManager manager = host.Pad.Manager;
+                manager.AutoRefresh = false;
+                // Slow in the second fit of X, after the paint has fitted Y for the last time.
+                SlowStore data = new SlowStore { SlowAsk = 3 };
+                data.AddData(new double[] { 0, 5, 10 }, new double[] { 1, 2, 3 });
+                ((PlotManager)manager).AddPlot((IDataStore)data);
+                manager.Refresh();
+                Assert.True(data.Asked.WaitOne(5000));
+                data.AddData(10, 30);
+                manager.Refresh();
+                host.Pump(500);
+                Assert.Equal(30, manager.ScalesY[0].Max);
             }
         }
 
