@@ -456,6 +456,9 @@ namespace BelneFen
 			{	return this.log;	}
 			set
 			{
+				// A running paint holds this lock. Log set between its fit, which refuses a log
+				// range that holds 0, and its drawing would make DrawLogScale loop without end.
+				lock( this.manager.GDI )
 				if( value != this.log )
 				{
 					this.log = value;

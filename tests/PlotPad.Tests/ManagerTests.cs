@@ -314,13 +314,13 @@ namespace PlotPad.Tests
         {
             public readonly ManualResetEvent Asked = new ManualResetEvent(false);
             public int SlowAsk = 1;
-            private int asks;
+            public int Asks;
 
             public new double MinimumX
             {
                 get
                 {
-                    if (++asks == SlowAsk) { Asked.Set(); Thread.Sleep(300); }
+                    if (++Asks == SlowAsk) { Asked.Set(); Thread.Sleep(300); }
                     return base.MinimumX;
                 }
             }
@@ -365,6 +365,24 @@ namespace PlotPad.Tests
                 manager.Refresh();
                 host.Pump(500);
                 Assert.Equal(30, manager.ScalesY[0].Max);
+            }
+        }
+
+        [Fact]
+        public void LogSetWhileAPaintRunsWaitsForItsEnd()
+        {
+            using (Host host = new Host().Show())
+            {
+                IPlotManager manager = host.Pad.Manager;
+                manager.AutoRefresh = false;
+                SlowStore data = new SlowStore();
+                data.AddData(new double[] { 0, 5, 10 }, new double[] { -3, 2, 3 });
+                ((PlotManager)manager).AddPlot((IDataStore)data);
+                manager.Refresh();
+                Assert.True(data.Asked.WaitOne(5000));
+                manager.ScalesY[0].Log = true;
+                // The paint went on past its first fit of X, on to its drawing.
+                Assert.True(data.Asks > 2);
             }
         }
 
