@@ -555,9 +555,14 @@ namespace BelneFen
             lock (paintlock)
             {
                 painting = repaint && paintingenabled && !disposed;
-                // The paint asked for meanwhile may bring a change that this paint's Update did
-                // not see and whose modified flag it then cleared, so it redraws in full.
-                if (repaint) modified = true;
+                // The paint asked for meanwhile may bring a change that came after this paint
+                // fitted its scales, and whose modified flags it then cleared, so it redraws the
+                // scales and every plot, as after Refresh.
+                if (repaint)
+                {
+                    modified = true;
+                    for (int i = 0; i < plots.Count; i++) plots[i].Modified = true;
+                }
                 repaint = false;
                 return painting;
             }

@@ -349,7 +349,7 @@ namespace PlotPad.Tests
         }
 
         [Fact]
-        public void DataAddedWhileAPaintFitsTheAxesIsFittedByTheNextPaint()
+        public void DataAddedWhileAPaintFitsTheAxesIsFittedAndDrawnByTheNextPaint()
         {
             using (Host host = new Host().Show())
             {
@@ -358,13 +358,18 @@ namespace PlotPad.Tests
                 // Slow in the second fit of X, after the paint has fitted Y for the last time.
                 SlowStore data = new SlowStore { SlowAsk = 3 };
                 data.AddData(new double[] { 0, 5, 10 }, new double[] { 1, 2, 3 });
-                ((PlotManager)manager).AddPlot((IDataStore)data);
+                IPlot plot = ((PlotManager)manager).AddPlot((IDataStore)data);
+                plot.PlotStyle.LineColor = Color.Red;
+                plot.PlotStyle.LineWidth = 3;
                 manager.Refresh();
                 Assert.True(data.Asked.WaitOne(5000));
-                data.AddData(10, 30);
+                data.AddData(10, -30);
                 manager.Refresh();
                 host.Pump(500);
-                Assert.Equal(30, manager.ScalesY[0].Max);
+                Assert.Equal(-30, manager.ScalesY[0].Min);
+                // On -30..3 the first points lie near the top, so no curve is left low on the left.
+                Assert.True(host.Count(Color.Red) > 100);
+                Assert.Equal(0, host.Count(Color.Red, new Rectangle(0, 200, 250, 200)));
             }
         }
 
