@@ -46,7 +46,7 @@ namespace BelneFen
         private System.Threading.Timer checkstoragetimer;
         private TimerCallback mycallback;
         private int checkinterval = CheckSizeInterval;
-        private bool deletingenabled = true;
+        private volatile bool deletingenabled = true;
         private float storagehysteresis = StorageHysteresis;
 
         // event handling for modifying the data
@@ -535,10 +535,10 @@ namespace BelneFen
                 // times the hysteresis, and then cuts back to StorageSize. For example, with a
                 // size of 10000 and a factor of 1.1, nothing is removed until there are 11001
                 // points, and then the oldest 1001 go. While a plot draws (DeletingEnabled
-                // false), this timer thread waits.
+                // false), this tick leaves the list and the next one tries again.
                 if (tupellist.Count > storagesize * storagehysteresis)
                 {
-                    while (!deletingenabled) ;
+                    if (!deletingenabled) return;
                     lock (tupellist)
                     {
                         n = tupellist.Count;

@@ -367,6 +367,7 @@ namespace BelneFen
             {
                 Graphics graphics = label1.CreateGraphics();
                 SizeF sizea = new SizeF(graphics.MeasureString(label1.Text, label1.Font));
+                graphics.Dispose();
                 if (currentscale != null)
                 {
                     if (currentscale.Scaletype == EScaleType.t)
@@ -386,6 +387,7 @@ namespace BelneFen
                 {
                     Graphics graphics2 = textBox1.CreateGraphics();
                     sizea = new SizeF(graphics2.MeasureString(textBox1.Text, textBox1.Font));
+                    graphics2.Dispose();
                     height = (int)sizea.Width;
 
                     textBox1.Top = label1.Height;
@@ -396,6 +398,7 @@ namespace BelneFen
                 {
                     Graphics graphics2 = numericTextBox1.CreateGraphics();
                     sizea = new SizeF(graphics2.MeasureString(numericTextBox1.Text, numericTextBox1.Font));
+                    graphics2.Dispose();
                     height = (int)sizea.Width;
                 }
 

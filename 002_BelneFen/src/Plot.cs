@@ -72,8 +72,8 @@ namespace BelneFen
             }
             set
             {
-                // Negative values are ignored and the previous stride is kept.
-                if (!(value < 0))
+                // Values below 1 are ignored and the previous stride is kept.
+                if (value > 0)
                     speed = value;
             }
         }
@@ -384,7 +384,9 @@ namespace BelneFen
         public Plot(IPlotManager manager, IDataStore store)
             : this(manager)
         {      
+            data.myModifyDataEvent -= new ModifyDataEventHandler(OnModifyData);
             data = new DataStore(store);
+            data.myModifyDataEvent += new ModifyDataEventHandler(OnModifyData);
         }
         /// <summary>
         /// Constructor passing the plot name.
@@ -533,7 +535,7 @@ namespace BelneFen
             int yOld = 0;								//old y coordinate
             int index = 0;				                //array counter
 
-            Pen pen, pen2;							//used for markers and lines
+            Pen pen = null, pen2 = null;							//used for markers and lines
             string s;
             try
             {
@@ -652,6 +654,11 @@ namespace BelneFen
             {
                 s = ToString() + ".PaintPlot";
                 ErrorReport.Report(f, s);
+            }
+            finally
+            {
+                if (pen != null) pen.Dispose();
+                if (pen2 != null) pen2.Dispose();
             }
             // The result is 0 in every case except NoLine with no marker, including after a caught
             // exception.
@@ -773,7 +780,7 @@ namespace BelneFen
             int yOld = 0;								//old y coordinate
             int index = 0;				                //array counter
 
-            Pen pen, pen2;									//used for markers and lines
+            Pen pen = null, pen2 = null;									//used for markers and lines
             string s;
 
             try
@@ -876,6 +883,11 @@ namespace BelneFen
             {
                 s = ToString() + ".PaintPlot_t";
                 ErrorReport.Report(e, s);
+            }
+            finally
+            {
+                if (pen != null) pen.Dispose();
+                if (pen2 != null) pen2.Dispose();
             }
             return 0;
         }

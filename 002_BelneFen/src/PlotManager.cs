@@ -785,6 +785,8 @@ namespace BelneFen
                         }
                         catch (ThreadAbortException)
                         { }
+                        catch (ThreadStateException)    // never started: no paint to wait for
+                        { }
                     }
                     for (int i = 0; i < plots.Count; i++)  // Delete the pointers to this object
                     {
@@ -1128,6 +1130,8 @@ namespace BelneFen
                     PaintThread.Join();
                 }
                 catch (ThreadAbortException )
+                { }
+                catch (ThreadStateException )
                 { }
                 catch (Exception exn)
                 {

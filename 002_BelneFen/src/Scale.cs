@@ -267,12 +267,13 @@ namespace BelneFen
 			// Must precede the NumberFormat set below, which checks the type.
 			this.scaletype = source.Scaletype;
 			this.name = source.Name;
+			// Set before NumberFormat, which changes nothing when the value is already Float.
+			this.textformat = Resources.CommonTextFormat;
 			this.NumberFormat = source.NumberFormat;
 			this.style = new ScaleStyle( source.Style );
 			// The copy gets its own style copy and listens to it, so style changes on the copy
 			// notify the copy's subscribers.
 			this.style.myModifyScaleStyleEvent += new ModifyScaleStyleEventHandler( this.OnModifyScaleStyle );
-			this.textformat = Resources.CommonTextFormat;
 			this.log = source.Log;
 			this.fit = source.Fit;
 			this.modified = true;
@@ -605,7 +606,9 @@ namespace BelneFen
 				if( value != this.style )
 				{
 					this.modified = true;
+					this.style.myModifyScaleStyleEvent -= new ModifyScaleStyleEventHandler( this.OnModifyScaleStyle );
 					this.style = value;
+					this.style.myModifyScaleStyleEvent += new ModifyScaleStyleEventHandler( this.OnModifyScaleStyle );
 					this.FireEvent();
 				}
 			}

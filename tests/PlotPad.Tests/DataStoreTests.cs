@@ -127,6 +127,19 @@ namespace PlotPad.Tests
                 Thread.Sleep(200);
                 Assert.Equal(10, data.TupelList.Count);
                 Assert.Equal(2, data.MinimumX);
+                // While a plot draws, the timer's ticks leave the list and give their threads back.
+                data.DeletingEnabled = false;
+                data.AddData(12, 12);
+                data.AddData(13, 13);
+                int free, left, ports;
+                ThreadPool.GetAvailableThreads(out free, out ports);
+                Thread.Sleep(300);
+                ThreadPool.GetAvailableThreads(out left, out ports);
+                Assert.Equal(12, data.TupelList.Count);
+                Assert.True(free - left < 2);
+                data.DeletingEnabled = true;
+                Thread.Sleep(200);
+                Assert.Equal(10, data.TupelList.Count);
                 data.StorageSize = 3;
                 Assert.Equal(DataStore.MinStorageSize, data.StorageSize);
             }

@@ -221,6 +221,10 @@ namespace PlotPad.Tests
                 IPlot other = new Plot(manager, "b");
                 Assert.Same(other, manager.AddPlot(other));
                 Assert.NotSame(other, manager.GetPlot("b"));
+                IPlot stored = new Plot(manager, new DataStore(), "c");
+                stored.Modified = false;
+                stored.Data.AddData(1, 1);
+                Assert.True(stored.Modified);
                 manager.AddPlot(new DataStore());
                 Assert.Equal(5, manager.Plots.Count);
                 Assert.Same(a, manager.GetPlot("a"));
@@ -408,6 +412,7 @@ namespace PlotPad.Tests
                 Assert.Equal("5", Text(y, "GetScaleText", 1L));
                 y.NumberFormat = ENumberFormat.Scientific;
                 Assert.Equal("5.0E+00", Text(y, "GetScaleText", 1L));
+                Assert.Equal("0.0E+00", Text(new Scale(manager, y), "GetScaleText", 1L));
 
                 IScale t = manager.Scalest[0];
                 DateTime time = new DateTime(2021, 3, 4, 5, 6, 7, 89);

@@ -24,7 +24,14 @@ namespace PlotPad.Tests
         {
             using (Host host = new Host().Show())
             {
-                AddSine(host.Pad.Manager, Color.Red);
+                IPlot plot = AddSine(host.Pad.Manager, Color.Red);
+                host.Pump(1000);
+                Assert.True(host.Count(Color.Red) > 200);
+
+                // A stride of 0 is refused: it would keep the paint on one point until the watchdog.
+                host.Pad.Manager.PaintTimeOut = 1;
+                plot.Speed = 0;
+                host.Pad.Manager.Refresh();
                 host.Pump(1000);
                 Assert.True(host.Count(Color.Red) > 200);
             }
