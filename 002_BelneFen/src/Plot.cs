@@ -89,6 +89,7 @@ namespace BelneFen
             }
             set
             {
+                data.myModifyDataEvent -= new ModifyDataEventHandler(OnModifyData);
                 data = value;
                 // The handler is attached before firing, so later changes in the new store also
                 // mark the plot modified.
@@ -902,6 +903,7 @@ namespace BelneFen
             Pen tmppen = new Pen(plotStyle.MarkerColor, width);
 
             // set new size for marker
+            if (marker != null) marker.Dispose();
             marker = new Bitmap(plotStyle.MarkerSize, plotStyle.MarkerSize, tmpgraphics);
             // A new marker bitmap, MarkerSize square, is made on every call. A MarkerSize of 0
             // makes the Bitmap constructor throw, which the painting method catches.
@@ -948,6 +950,8 @@ namespace BelneFen
                     }
                     break;
             }
+            grafmarker.Dispose();
+            tmppen.Dispose();
         }
         /// <summary>
         /// Method for invoking the event.
@@ -1025,8 +1029,14 @@ namespace BelneFen
             if (!this.disposed)
             {
                 objectcount--;
+                if (tmpgraphics != null)
+                    tmpgraphics.Dispose();
                 if (mybitmap != null)  // free system resources
                     mybitmap.Dispose(); 
+                if (marker != null)
+                    marker.Dispose();
+                if (mypath != null)
+                    mypath.Dispose();
                 if (data != null)      // free data object
                     data.Dispose();
                 disposed = true;
@@ -1269,6 +1279,8 @@ namespace BelneFen
         {
             // Must be called after the display resizes, because the bitmap is sized only here and
             // in the constructor. The new bitmap starts empty and modified is not set.
+            if (tmpgraphics != null) tmpgraphics.Dispose();
+            if (mybitmap != null) mybitmap.Dispose();
             mybitmap = new Bitmap(this.manager.DisplayRect.Width, this.manager.DisplayRect.Height);
             mybitmap.SetResolution(manager.DpiX, manager.DpiY);
             tmpgraphics = Graphics.FromImage(mybitmap); 

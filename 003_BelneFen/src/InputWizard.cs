@@ -250,6 +250,7 @@ namespace BelneFen
             // The width of the whole pop-up comes from the label text, and both input boxes get
             // that same width.
             SizeF s = new SizeF(gr.MeasureString(this.label1.Text, label1.Font));
+            gr.Dispose();
             label1.Height = (int)s.Height;
             this.label1.Left = 0;
             tempwidth = (int)s.Width;
@@ -257,6 +258,7 @@ namespace BelneFen
             {
                 gr = this.textBox1.CreateGraphics();
                 s = new SizeF(gr.MeasureString(this.textBox1.Text, this.textBox1.Font));
+                gr.Dispose();
                 this.textBox1.Top = this.label1.Height;
                 this.textBox1.Left = 0;
                 this.Height = this.label1.Height + textBox1.Height;
@@ -265,6 +267,7 @@ namespace BelneFen
             {
                 gr = this.numericTextBox1.CreateGraphics();
                 s = new SizeF(gr.MeasureString(this.numericTextBox1.Text, this.numericTextBox1.Font));
+                gr.Dispose();
             }
             label1.Width = tempwidth;
             this.textBox1.Width = tempwidth;
@@ -338,7 +341,7 @@ namespace BelneFen
                     // nothing is changed, but the pop-up still closes and the chart is refreshed.
                     if (this.numericTextBox1.Dvalue < this.currentscale.Max)
                     {
-                        if (!CheckPrecision(currentscale.Min, this.numericTextBox1.Dvalue))
+                        if (!CheckPrecision(this.numericTextBox1.Dvalue, currentscale.Max))
                         {
                             return;
                         }
@@ -351,7 +354,7 @@ namespace BelneFen
                 {
                     if (this.numericTextBox1.Dvalue > this.currentscale.Min)
                     {
-                        if (!CheckPrecision(this.numericTextBox1.Dvalue, currentscale.Max))
+                        if (!CheckPrecision(currentscale.Min, this.numericTextBox1.Dvalue))
                         {
                             return;
                         }
@@ -394,7 +397,7 @@ namespace BelneFen
                     // before the current maximum time.
                     if (result.Ticks < this.currentscale.Maxticks)
                     {
-                        if (!CheckPrecision(this.currentscale.Minticks, result.Ticks))
+                        if (!CheckPrecision(result.Ticks, this.currentscale.Maxticks))
                         {
                             return;
                         }
@@ -407,7 +410,7 @@ namespace BelneFen
                 {
                     if (result.Ticks > this.currentscale.Minticks)
                     {
-                        if (!CheckPrecision(result.Ticks, this.currentscale.Maxticks))
+                        if (!CheckPrecision(this.currentscale.Minticks, result.Ticks))
                         {
                             return;
                         }

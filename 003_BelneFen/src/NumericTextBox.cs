@@ -98,10 +98,13 @@ namespace BelneFen {
           Restore();
           return;
         }
+        last = "";
       } else {
         dvalue = Double.Parse(Text);
 
-        if (dvalue <min || dvalue >max) {
+        // A value that more digits can still bring into range, such as 2 on the way to 25 with a
+        // minimum of 10, is kept; more digits only move it away from zero.
+        if ((dvalue <min && dvalue <0) || (dvalue >max && dvalue >0)) {
           // value is out of range
           Restore();
           return;

@@ -87,8 +87,8 @@ namespace BelneFen
         public int Speed
         {
             get { return speed; }
-            // Negative values are ignored and leave the current step unchanged.
-            set { if( value >= 0 ) speed = value; }
+            // Values below 1 are ignored and leave the current step unchanged.
+            set { if( value > 0 ) speed = value; }
         }
 
 
@@ -97,6 +97,7 @@ namespace BelneFen
             get { return data; }
             set
             {
+                data.myModifyDataEvent -= OnModifyData;
                 data = value;
                 data.myModifyDataEvent += OnModifyData;
                 modified = true;
@@ -262,7 +263,9 @@ namespace BelneFen
         
         public Plot(IPlotManager manager, IDataStore store) : this(manager)
         {
+            data.myModifyDataEvent -= OnModifyData;
             data = new DataStore(store);
+            data.myModifyDataEvent += OnModifyData;
         }
 
         public Plot(IPlotManager manager, string plotname) : this(manager)
@@ -371,6 +374,7 @@ namespace BelneFen
         private int PaintPlot()
         {
             int x = 0, y = 0, x1 = 0, y1 = 0, i = 0;
+            Pen p = null;
 
             try
             {
@@ -386,7 +390,7 @@ namespace BelneFen
                                                                                 manager.TotalTextWidthYAxis,
                                                                                 manager.DisplayRect.Height -
                                                                                 manager.TotalTextHeightXAxis));
-                    var p = new Pen(plotStyle.LineColor, plotStyle.LineWidth);
+                    p = new Pen(plotStyle.LineColor, plotStyle.LineWidth);
                     p.DashStyle = (DashStyle)plotStyle.LineStyle;
                     // Clearing to transparent lets mybitmap be blended onto the shared buffer
                     // without hiding the background or plots drawn before it. This overrides the
@@ -462,6 +466,10 @@ namespace BelneFen
             {
                 var mes = ToString() + ".PaintPlot";
                 ErrorReport.Report(e, mes);
+            }
+            finally
+            {
+                if (p != null) p.Dispose();
             }
             // Also reached after a caught error. Only the marker-only branch with no marker type
             // returns -1.
@@ -569,6 +577,7 @@ namespace BelneFen
         private int PaintPlot_t()
         {
             int x = 0, y = 0, x1 = 0, y1 = 0, i = 0;
+            Pen pen = null;
             
             try
             {
@@ -581,7 +590,7 @@ namespace BelneFen
                                                                                 manager.TotalTextWidthYAxis,
                                                                                 manager.DisplayRect.Height -
                                                                                 manager.TotalTextHeight_tAxis));
-                    var pen = new Pen(plotStyle.LineColor,plotStyle.LineWidth);
+                    pen = new Pen(plotStyle.LineColor,plotStyle.LineWidth);
                     pen.DashStyle = (DashStyle)plotStyle.LineStyle;
                     
                     tmpgraphics.Clear(Color.Transparent);
@@ -647,6 +656,10 @@ namespace BelneFen
                 var mes = ToString() + ".PaintPlot_t";
                 ErrorReport.Report(e, mes);
             }
+            finally
+            {
+                if (pen != null) pen.Dispose();
+            }
             return 0;
         }
         /// <summary>
@@ -659,6 +672,7 @@ namespace BelneFen
             var p = new Pen(plotStyle.MarkerColor,strokesize);
             // This Bitmap overload takes its resolution from tmpgraphics, so markers draw at
             // MarkerSize pixels on mybitmap.
+            if (marker != null) marker.Dispose();
             marker = new Bitmap(plotStyle.MarkerSize,plotStyle.MarkerSize, tmpgraphics);
             var m = Graphics.FromImage(marker);
             switch (plotStyle.MarkerType)
@@ -690,6 +704,8 @@ namespace BelneFen
                     }
                     break;
             }
+            m.Dispose();
+            p.Dispose();
         }
 
         /// <summary>
@@ -771,8 +787,14 @@ namespace BelneFen
             if (!disposed)
             {
                 objectcount--;
+                if (tmpgraphics != null)
+                    tmpgraphics.Dispose();
                 if (mybitmap != null)
                     mybitmap.Dispose();
+                if (marker != null)
+                    marker.Dispose();
+                if (mypath != null)
+                    mypath.Dispose();
                 if (data != null)
                     data.Dispose();
                 disposed = true;
@@ -996,6 +1018,8 @@ namespace BelneFen
         public virtual void UpdateDrawingRegion()
         {
             //our drawing surface:
+            if (tmpgraphics != null) tmpgraphics.Dispose();
+            if (mybitmap != null) mybitmap.Dispose();
             mybitmap = new Bitmap(manager.DisplayRect.Width, manager.DisplayRect.Height);
             mybitmap.SetResolution(manager.DpiX, manager.DpiY);
             // tmpgraphics is bound to the bitmap it was made from, so it must be recreated with

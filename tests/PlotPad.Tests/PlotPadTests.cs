@@ -96,6 +96,12 @@ namespace PlotPad.Tests
                 y.Max = 20;
                 Assert.True(Type(host, 19.99999999999999.ToString("R")).Visible);
                 Assert.Equal(0, y.Min);
+
+                // A box whose range starts at 10 takes 25 typed digit by digit.
+                NumericTextBox bounded = new NumericTextBox(10, 99, false);
+                bounded.Text = "2";
+                bounded.Text += "5";
+                Assert.Equal(25, bounded.Dvalue);
             }
         }
 
