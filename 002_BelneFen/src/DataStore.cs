@@ -460,7 +460,7 @@ namespace BelneFen
 
         public void ClearData()
         {
-            tupellist.Clear();
+            lock (tupellist) tupellist.Clear();
             FireEvent();
         }
 

@@ -500,7 +500,7 @@ namespace BelneFen
                         else			// data and scales unmodified, copy buffer
                         {
                             // under the plot-area clip that a drawn plot sets
-                            lock (manager) manager.GDIbuffer.Graphics.Clip = new System.Drawing.Region(new RectangleF(manager.TotalTextWidthYAxis, 0,
+                            lock (manager) manager.GDIbuffer.Graphics.SetClip(new RectangleF(manager.TotalTextWidthYAxis, 0,
                                 manager.DisplayRect.Width - manager.TotalTextWidthYAxis, manager.DisplayRect.Height -
                                 (manager.Type == EPlotType.YX ? manager.TotalTextHeightXAxis : manager.TotalTextHeight_tAxis)));
                             manager.GDIbuffer.Graphics.DrawImage(mybitmap, 0, 0);
@@ -546,8 +546,7 @@ namespace BelneFen
                 lock(manager)
                 {
                     // set clip rectangle so as not to overwrite the axes
-                    manager.GDIbuffer.Graphics.Clip = 
-                        new System.Drawing.Region(
+                    manager.GDIbuffer.Graphics.SetClip(
                         new RectangleF(manager.TotalTextWidthYAxis,0,manager.DisplayRect.Width-manager.TotalTextWidthYAxis,
                         manager.DisplayRect.Height-manager.TotalTextHeightXAxis));
 
@@ -789,7 +788,7 @@ namespace BelneFen
                 lock(manager)
                 {
                     // set clip rectangle so as not to overwrite the axes
-                    manager.GDIbuffer.Graphics.Clip = new System.Drawing.Region(
+                    manager.GDIbuffer.Graphics.SetClip(
                         new RectangleF(manager.TotalTextWidthYAxis, 0, manager.DisplayRect.Width - manager.TotalTextWidthYAxis,
                                        manager.DisplayRect.Height - manager.TotalTextHeight_tAxis));
 

@@ -846,8 +846,8 @@ namespace BelneFen
         {
             for ( int i = 0; i < plots.Count; i++ ) if ( plots[i].Name == plot.Name ) return null;
 
-            // The list receives a copy bound to this manager. The method returns the plot that was
-            // passed in, not that copy.
+            // The list receives a copy bound to this manager. The method returns that copy, so
+            // changes to it show.
             IPlot p =  new Plot (this, plot);
             plots.Add(p);
             p.myModifyPlotEvent += new ModifyPlotEventHandler ( OnModifyPlot );
@@ -855,7 +855,7 @@ namespace BelneFen
             
             FireEvent();
 
-            return plot;            
+            return p;            
         }
         public virtual IPlot AddPlot (IDataStore store)
         {           
@@ -1009,7 +1009,7 @@ namespace BelneFen
                     plots[0] = plot;  // the marker plot can only exist once per plotmanager
                     marker = plots[0];
                 }
-                else AddPlot(plot);
+                else plot = AddPlot(plot);
                 Refresh();
                 // Requires a parent. Without one this throws after the plot has already been
                 // added, and the method returns null.
@@ -1106,6 +1106,7 @@ namespace BelneFen
                 // Copies screen pixels at the parent's position, so any window covering the
                 // control appears in the image too.
                 g.CopyFromScreen( srcpoint, destpt, siz );                
+                g.Dispose();
                 // Clipboard access requires an STA thread.
                 System.Windows.Forms.Clipboard.SetData(System.Windows.Forms.DataFormats.Bitmap, bitmap);                                
             }

@@ -916,8 +916,9 @@ namespace BelneFen
 					asqious = 3;
                 lock (this.manager)
 				{
+					// Without a label, one line less: two for Extended, else one.
 					if( this.style.Label == "" )
-						return this.scalefont.GetHeight( this.manager.DpiY );
+						return ( asqious - 1 ) * this.scalefont.GetHeight( this.manager.DpiY );
 					return asqious * this.scalefont.GetHeight( this.manager.DpiY );
 				}	
 			}
@@ -1034,7 +1035,7 @@ namespace BelneFen
 			{
                 // Clips drawing on the buffer to the display rectangle. The clip stays in effect
                 // after this method returns.
-                this.manager.GDIbuffer.Graphics.Clip = new Region(new RectangleF(0, 0, this.manager.DisplayRect.Width, this.manager.DisplayRect.Height));
+                this.manager.GDIbuffer.Graphics.SetClip(new RectangleF(0, 0, this.manager.DisplayRect.Width, this.manager.DisplayRect.Height));
 			}
 			if( this.scaletype == EScaleType.t )
 				this.DrawScale_t();
@@ -1458,6 +1459,7 @@ namespace BelneFen
 			int 	j = 0;
 			DateTime timetext;
 			String	location = "";
+			SolidBrush	textbrush = new SolidBrush( this.style.TextColor );
 			try
 			{
                 lock (this.manager)
@@ -1500,7 +1502,7 @@ namespace BelneFen
 								measured = this.manager.GDIbuffer.Graphics.MeasureString( Text, this.scalefont );
 								Textpos = this.myGetTextPosition( pos1, offset, measured );
 								this.manager.GDIbuffer.Graphics.DrawString( Text, this.scalefont, 
-									new SolidBrush( this.style.TextColor ), Textpos );
+									textbrush, Textpos );
 							}
 						}
 						i++;
@@ -1514,6 +1516,12 @@ namespace BelneFen
 			{ // Log it
 				location = this.ToString() + ".DrawScale_t";
 				ErrorReport.Report( ex, location );
+			}
+			finally
+			{
+				if( grid != null ) grid.Dispose();
+				if( subgrid != null ) subgrid.Dispose();
+				textbrush.Dispose();
 			}
 		}
 		/// <summary>
@@ -1642,6 +1650,7 @@ namespace BelneFen
 			grid.DashStyle = (System.Drawing.Drawing2D.DashStyle)this.style.Gridlinestyle;			
 			Point	Textpos;
 			String 	location;
+			SolidBrush	textbrush = new SolidBrush( this.style.TextColor );
 			try
 			{
                 lock (this.manager)
@@ -1679,7 +1688,7 @@ namespace BelneFen
 								measured = this.manager.GDIbuffer.Graphics.MeasureString( Text, this.scalefont );
 								Textpos = this.myGetTextPosition( pos1, offset, measured );
 								this.manager.GDIbuffer.Graphics.DrawString( Text, this.scalefont, 
-									new SolidBrush( this.style.TextColor ), Textpos );
+									textbrush, Textpos );
 							}
 						}
 						i++;
@@ -1697,6 +1706,12 @@ namespace BelneFen
 				location = this.ToString() + ".DrawLinScale";
 				ErrorReport.Report( ex, location );
 			}
+			finally
+			{
+				if( grid != null ) grid.Dispose();
+				if( subgrid != null ) subgrid.Dispose();
+				textbrush.Dispose();
+			}
 		}
 
 		/// <summary>
@@ -1708,12 +1723,13 @@ namespace BelneFen
 			double	pos1 = 0;
 			String	Text = "";
 			SizeF	measured = new SizeF();
-			Pen 	grid;
+			Pen 	grid = null;
 			Color	subgridcolor;
 			byte alpha;
-			Pen		subgrid;
+			Pen		subgrid = null;
 			Point	Textpos;
 			String	location;
+			SolidBrush	textbrush = new SolidBrush( this.style.TextColor );
 			try
 			{
                 lock (this.manager)
@@ -1724,9 +1740,9 @@ namespace BelneFen
 					alpha = this.style.Gridcolor.A;
 					subgridcolor = Color.FromArgb( alpha / 4, this.style.Gridcolor );
 					subgrid = new Pen( subgridcolor, 1 );
-					// The int cast truncates log10 toward zero. i is the decade exponent, which
-					// GetScaleText turns into 10^i.
-					for( int i = ( int )Math.Log10( this.min );
+					// The first decade is the one that holds min, e.g. 10^-2 for 0.05, so its
+					// subgrid lines show. i is the decade exponent, which GetScaleText turns into 10^i.
+					for( int i = ( int )Math.Floor( Math.Log10( this.min ) );
 						i <= ( int )Math.Log10( this.max );
 						i++ )
 					{				
@@ -1768,12 +1784,13 @@ namespace BelneFen
 								measured = this.manager.GDIbuffer.Graphics.MeasureString( Text, this.scalefont );
 								Textpos = this.myGetTextPosition( pos1, offset, measured );
 								this.manager.GDIbuffer.Graphics.DrawString( Text, this.scalefont, 
-									new SolidBrush( this.style.TextColor ), Textpos );
+									textbrush, Textpos );
 							}
 						}		
 					}
 					//and finally scale this.Label
-					this.myDrawAxisLabel( offset );
+					if( this.style.ShowScale )
+						this.myDrawAxisLabel( offset );
 				}
 			}
 			catch( OverflowException )
@@ -1783,6 +1800,12 @@ namespace BelneFen
 			{ // Log it
 				location = this.ToString() + ".DrawLogScale";
 				ErrorReport.Report( ex, location );
+			}
+			finally
+			{
+				if( grid != null ) grid.Dispose();
+				if( subgrid != null ) subgrid.Dispose();
+				textbrush.Dispose();
 			}
 		}
 

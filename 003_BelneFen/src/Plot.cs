@@ -385,7 +385,7 @@ namespace BelneFen
                     // The clip leaves out the Y axis label strip on the left and the X axis label
                     // strip at the bottom. For a display of 800x600 with strips of 50 and 30, it
                     // is (50, 0, 750, 570).
-                    manager.GDIbuffer.Graphics.Clip = new Region(new RectangleF(manager.TotalTextWidthYAxis, 0,
+                    manager.GDIbuffer.Graphics.SetClip(new RectangleF(manager.TotalTextWidthYAxis, 0,
                                                                                 manager.DisplayRect.Width -
                                                                                 manager.TotalTextWidthYAxis,
                                                                                 manager.DisplayRect.Height -
@@ -585,7 +585,7 @@ namespace BelneFen
                 {
                     // Same clip as PaintPlot, but the bottom strip uses the time axis label
                     // height.
-                    manager.GDIbuffer.Graphics.Clip = new Region(new RectangleF(manager.TotalTextWidthYAxis, 0,
+                    manager.GDIbuffer.Graphics.SetClip(new RectangleF(manager.TotalTextWidthYAxis, 0,
                                                                                 manager.DisplayRect.Width -
                                                                                 manager.TotalTextWidthYAxis,
                                                                                 manager.DisplayRect.Height -

@@ -219,7 +219,7 @@ namespace PlotPad.Tests
                 IPlot named = manager.AddPlot();
                 Assert.StartsWith("Plot-#", named.Name);
                 IPlot other = new Plot(manager, "b");
-                Assert.Same(other, manager.AddPlot(other));
+                Assert.Same(manager.AddPlot(other), manager.GetPlot("b"));
                 Assert.NotSame(other, manager.GetPlot("b"));
                 IPlot stored = new Plot(manager, new DataStore(), "c");
                 stored.Modified = false;
