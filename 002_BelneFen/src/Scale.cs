@@ -1519,8 +1519,8 @@ namespace BelneFen
 			}
 			finally
 			{
-				if( grid != null ) grid.Dispose();
-				if( subgrid != null ) subgrid.Dispose();
+				grid.Dispose();
+				subgrid.Dispose();
 				textbrush.Dispose();
 			}
 		}
@@ -1708,8 +1708,8 @@ namespace BelneFen
 			}
 			finally
 			{
-				if( grid != null ) grid.Dispose();
-				if( subgrid != null ) subgrid.Dispose();
+				grid.Dispose();
+				subgrid.Dispose();
 				textbrush.Dispose();
 			}
 		}
