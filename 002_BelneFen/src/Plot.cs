@@ -1360,13 +1360,17 @@ namespace BelneFen
 
                 // Layout: tupel count as Int32, then XValue, YValue and Time.Ticks for each tupel,
                 // in that order. A reader must follow the same order.
-                bindatei.Write(data.TupelList.Count);
-
-                for (index = 0; index < data.TupelList.Count; index++)
+                // The list is locked, so points added or trimmed meanwhile wait for the save.
+                lock (data.TupelList)
                 {
-                    bindatei.Write(data.TupelList[index].XValue);
-                    bindatei.Write(data.TupelList[index].YValue);
-                    bindatei.Write(data.TupelList[index].Time.Ticks);
+                    bindatei.Write(data.TupelList.Count);
+
+                    for (index = 0; index < data.TupelList.Count; index++)
+                    {
+                        bindatei.Write(data.TupelList[index].XValue);
+                        bindatei.Write(data.TupelList[index].YValue);
+                        bindatei.Write(data.TupelList[index].Time.Ticks);
+                    }
                 }
                 manager.Parent.SendUserMessage(Properties.Resources.UserMessageSavingFinished);
             }

@@ -1081,12 +1081,16 @@ namespace BelneFen
                 fs = new FileStream(filename, FileMode.Create);
                 b = new BinaryWriter(fs);
                 // The count comes first, then XValue, YValue and Time.Ticks for each tuple.
-                b.Write(data.TupelList.Count);
-                for (extension = 0; extension < data.TupelList.Count; extension++)
+                // The list is locked, so points added or trimmed meanwhile wait for the save.
+                lock (data.TupelList)
                 {
-                    b.Write(data.TupelList[extension].XValue);
-                    b.Write(data.TupelList[extension].YValue);
-                    b.Write(data.TupelList[extension].Time.Ticks);
+                    b.Write(data.TupelList.Count);
+                    for (extension = 0; extension < data.TupelList.Count; extension++)
+                    {
+                        b.Write(data.TupelList[extension].XValue);
+                        b.Write(data.TupelList[extension].YValue);
+                        b.Write(data.TupelList[extension].Time.Ticks);
+                    }
                 }
                 // The data file is still attempted if the style file failed. This message is sent
                 // only after the data file is fully written.

@@ -74,6 +74,17 @@ namespace PlotPad.Tests
                 plot.Data.AddData(new Tupel(t, 1.5, -2));
                 plot.Data.AddData(new Tupel(t.AddHours(1), 3, 4.25));
                 plot.SaveToFile(file);
+
+                // Points added during a save wait for it, so the count matches the points written.
+                string busy = Path.ChangeExtension(TempFile(".ppp"), ".ppd");
+                Thread adder = new Thread(() => { for (int i = 0; i < 100000; i++) plot.Data.AddData(i, i); });
+                adder.Start();
+                while (adder.IsAlive)
+                {
+                    plot.SaveToFile(busy);
+                    using (BinaryReader reader = new BinaryReader(File.OpenRead(busy)))
+                        Assert.Equal(4 + 24L * reader.ReadInt32(), reader.BaseStream.Length);
+                }
             }
             Assert.True(File.Exists(Path.ChangeExtension(file, ".ppd")));
             using (Host host = new Host().Show())
