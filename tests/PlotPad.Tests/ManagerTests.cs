@@ -76,13 +76,13 @@ namespace PlotPad.Tests
                 plot.SaveToFile(file);
 
                 // Points added during a save wait for it, so the count matches the points written.
-                string busy = Path.ChangeExtension(TempFile(".ppp"), ".ppd");
+                string busy = TempFile(".ppp");
                 Thread adder = new Thread(() => { for (int i = 0; i < 100000; i++) plot.Data.AddData(i, i); });
                 adder.Start();
                 while (adder.IsAlive)
                 {
                     plot.SaveToFile(busy);
-                    using (BinaryReader reader = new BinaryReader(File.OpenRead(busy)))
+                    using (BinaryReader reader = new BinaryReader(File.OpenRead(Path.ChangeExtension(busy, ".ppd"))))
                         Assert.Equal(4 + 24L * reader.ReadInt32(), reader.BaseStream.Length);
                 }
             }
