@@ -28,7 +28,7 @@ namespace BelneFen
         private bool disposed = false;
         private bool modified = false;
         [NonSerialized()]
-        private ModifyDataEventHandler h;
+        private ModifyDataEventHandler modifydataevent;
         private int default_storagesize = DefaultStorageSize;
         private int min_storagesize = MinStorageSize;
 
@@ -56,12 +56,12 @@ namespace BelneFen
             [MethodImpl(MethodImplOptions.Synchronized)]
             add
             {
-                h += value;
+                modifydataevent += value;
             }
             [MethodImpl(MethodImplOptions.Synchronized)]
             remove
             {
-                h -= value;
+                modifydataevent -= value;
             }
         }
 
@@ -506,12 +506,12 @@ namespace BelneFen
         /// </summary>
         private int FireEvent()
         {
-            if (h != null)
+            if (modifydataevent != null)
             {
                 try
                 {
                     // send message that data was modified
-                    h(this, System.EventArgs.Empty);
+                    modifydataevent(this, System.EventArgs.Empty);
                     return 0;
                 }
                 catch (Exception e)

@@ -158,18 +158,18 @@ namespace BelneFen
         /// MultiCast Invocation Delegates to collect Update calls to subscribers
         /// </summary>
         [NonSerialized]
-        private ModifyScaleEventHandler d;
+        private ModifyScaleEventHandler modifyscaleevent;
         /// <summary>
         ///  Implementation of the ModifyScaleEventHandler delegeate
         /// </summary>
         public event ModifyScaleEventHandler ModifyScaleEvent
         {
-            // Synchronized locks this instance, serializing add and remove. FireEvent reads d
-            // without that lock.
+            // Synchronized locks this instance, serializing add and remove. FireEvent reads
+            // modifyscaleevent without that lock.
             [MethodImpl(MethodImplOptions.Synchronized)]
-            add { this.d += value; }
+            add { this.modifyscaleevent += value; }
             [MethodImpl(MethodImplOptions.Synchronized)]
-            remove { this.d -= value; }
+            remove { this.modifyscaleevent -= value; }
         }
         /// <summary>
 		///  Main class constructor - needs a pliot manager!  
@@ -1815,15 +1815,15 @@ namespace BelneFen
 		/// <returns>0 if event was fired or -1 if no subscriber exists or an error occured during execution</returns>
 		private int FireEvent()
 		{
-			// d is null when nobody has subscribed, including after deserialization, since it is
-			// NonSerialized. If one handler throws, the remaining handlers are not called; the
-			// error is reported and -1 returned.
-			if( this.d != null )
+			// modifyscaleevent is null when nobody has subscribed, including after deserialization,
+			// since it is NonSerialized. If one handler throws, the remaining handlers are not
+			// called; the error is reported and -1 returned.
+			if( this.modifyscaleevent != null )
 			{
 				try
 				{
 					ScaleEvent e = new ScaleEvent( EScaleEventType.Scaling );
-					this.d( this, e );
+					this.modifyscaleevent( this, e );
 					return 0;
 				}
 				catch( Exception ex )
@@ -1845,12 +1845,12 @@ namespace BelneFen
 			// Sets the field directly, not through Modified, so subscribers get only the Style
 			// event and no extra Scaling event.
 			this.modified = true;
-			if( this.d != null )
+			if( this.modifyscaleevent != null )
 			{
 				try
 				{
 					ScaleEvent e2 = new ScaleEvent( EScaleEventType.Style );
-					this.d( this, e2 );
+					this.modifyscaleevent( this, e2 );
 				}
 				catch( Exception ex )
 				{ // Log it
