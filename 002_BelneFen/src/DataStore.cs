@@ -347,8 +347,6 @@ namespace BelneFen
         public DataStore(SerializationInfo info, StreamingContext context)
             : this()
         {
-            double x = 0, y = 0;
-
             X.Clear();
             Y.Clear();
             t.Clear();
@@ -370,13 +368,9 @@ namespace BelneFen
 
             for (int i = 0; i < X.Count; i++)
             {
-                DateTime z = new DateTime(t[i]);
-                x = X[i];
-                y = Y[i];
-               
                 // Each restored point goes through AddData, which rebuilds the extrema. No
                 // listener can be attached yet, so the events do nothing.
-                AddData(new Tupel(z, x, y));
+                AddData(new Tupel(new DateTime(t[i]), X[i], Y[i]));
             }
         }
 
@@ -384,7 +378,7 @@ namespace BelneFen
 
         #endregion
 
-        #region desctructor, dispose interface
+        #region destructor, dispose interface
 
         ~DataStore()
         {

@@ -22,14 +22,12 @@ namespace BelneFen
 
         private bool minimumselected = false;
         private IScale currentscale = null;
-        private double currentvalue = 0;
         /// <summary>
         /// The same format is used to display times and to parse them back, so an unedited value
         /// round-trips.
         /// </summary>
         private string textformat = BelneFen.Properties.Resources.TimeFormatExt_DatePart + " "
                 + BelneFen.Properties.Resources.TimeFormatExt_TimePart;
-        DateTime date;
 
         #endregion
 
@@ -215,13 +213,11 @@ namespace BelneFen
                             minimumselected = true;
                             if (org.Type == EPlotType.Yt)
                             {
-                                date = new DateTime(currentscale.Minticks);
-                                val = date.ToString(textformat);  
+                                val = new DateTime(currentscale.Minticks).ToString(textformat);
                             }
                             else
                             {
-                                currentvalue = currentscale.Min;
-                                val = currentvalue.ToString();
+                                val = currentscale.Min.ToString();
                             }
                             label1.Text = currentscale.Name + BelneFen.Properties.Resources.ScaleWizardInputMessageMin;
                             this.Left = 0;
@@ -231,13 +227,11 @@ namespace BelneFen
                             minimumselected = false;
                             if (org.Type == EPlotType.Yt)
                             {
-                                date = new DateTime(currentscale.Maxticks);
-                                val = date.ToString(textformat);
+                                val = new DateTime(currentscale.Maxticks).ToString(textformat);
                             }
                             else
                             {
-                                currentvalue = currentscale.Max;
-                                val = currentvalue.ToString();
+                                val = currentscale.Max.ToString();
                             }
                             label1.Text = currentscale.Name + BelneFen.Properties.Resources.ScaleWizardInputMessageMax;
                         }
@@ -381,14 +375,12 @@ namespace BelneFen
                 label1.Height = (int)sizea.Height;
                 label1.Left = 0;
                 int width = (int)sizea.Width;
-                int height;
 
                 if (textBox1.Enabled)
                 {
                     Graphics graphics2 = textBox1.CreateGraphics();
                     sizea = new SizeF(graphics2.MeasureString(textBox1.Text, textBox1.Font));
                     graphics2.Dispose();
-                    height = (int)sizea.Width;
 
                     textBox1.Top = label1.Height;
                     textBox1.Left = 0;
@@ -399,7 +391,6 @@ namespace BelneFen
                     Graphics graphics2 = numericTextBox1.CreateGraphics();
                     sizea = new SizeF(graphics2.MeasureString(numericTextBox1.Text, numericTextBox1.Font));
                     graphics2.Dispose();
-                    height = (int)sizea.Width;
                 }
 
                 // The label's width is shared by both boxes so the editor stays one column wide.

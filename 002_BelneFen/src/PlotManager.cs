@@ -438,7 +438,7 @@ namespace BelneFen
             gdibuffer.Graphics.CompositingQuality = CompositingQuality.HighSpeed;
             gdibuffer.Graphics.SmoothingMode = SmoothingMode.HighSpeed;
 
-            ScalesX = new List<IScale>();;
+            ScalesX = new List<IScale>();
             ScalesY = new List<IScale>();
             Scalest = new List<IScale>();
             Scale.objectcount += manager.Scalest.Count + manager.ScalesX.Count +manager.ScalesY.Count;
@@ -664,9 +664,8 @@ namespace BelneFen
             {
                 // prepare all Registers for painting                                     
                 // determine all scales that have registers that have to be updated
-                List<IScale> yscales = new List<IScale>();
+                List<IScale> yscales = ScalesY;
                 List<IScale> tscales = new List<IScale>();
-                yscales = ScalesY;
                 switch (type)
                 {
                     // In YX mode the X scales take the role of the horizontal axis. Any other plot
@@ -839,7 +838,7 @@ namespace BelneFen
         {            
             // The generated name is not checked beforehand. If it is already taken, AddPlot(name)
             // returns null.
-            string strname = "Plot-#" + Plot.objectcount.ToString (); ;
+            string strname = "Plot-#" + Plot.objectcount.ToString ();
             return AddPlot(strname);            
         }
         public virtual IPlot AddPlot (IPlot plot)
@@ -1098,9 +1097,8 @@ namespace BelneFen
             try
             {
                 Bitmap bitmap = new Bitmap(parent.Width, parent.Height);
-                Graphics g = System.Drawing.Graphics.FromImage(  (Image)bitmap);
-                int x = 0; int y = 0;
-                Point srcpoint = Parent.PointToScreen( new Point(x,y));                
+                Graphics g = System.Drawing.Graphics.FromImage(bitmap);
+                Point srcpoint = Parent.PointToScreen( new Point(0,0));                
                 Point destpt = new Point(0,0);
                 Size siz = new Size(parent.Width, parent.Height);
                 // Copies screen pixels at the parent's position, so any window covering the
@@ -1255,7 +1253,7 @@ namespace BelneFen
         }
         public virtual IScale GetScale ( EScaleType type, int i)
         {
-            List<IScale> scales = new List<IScale>();
+            List<IScale> scales;
 
             switch ( type)
             {

@@ -1164,7 +1164,6 @@ namespace BelneFen
 		/// <returns>The gdi+ startpoint</returns>
 		private Point GetStartPoint_t( double pos )
 		{		
-			Point p;
 			int posX = 0;
 			try
 			{
@@ -1180,10 +1179,9 @@ namespace BelneFen
 				ErrorReport.Report( ex, location );
 			}
 			// all calculations in "virtual canvas"
-			p = new Point ( 
+			return new Point ( 
 				this.manager.DisplayRect.Left + posX, 
 				this.manager.DisplayRect.Top );
-			return p;
 		}
 		/// <summary>
 		/// Returns the correct starting point based on double pos
@@ -1192,7 +1190,6 @@ namespace BelneFen
 		/// <returns>The gdi+ startpoint</returns>
 		private Point GetStartPointX( double pos )
 		{		
-			Point p;
 			int posX = 0;			
 			try
 			{
@@ -1207,10 +1204,9 @@ namespace BelneFen
 				ErrorReport.Report( ex, location );
 			}
 			// all calculations in "virtual canvas"
-			p = new Point ( 
+			return new Point ( 
 				this.manager.DisplayRect.Left + posX, 
 				this.manager.DisplayRect.Top );
-			return p;
 		}
 		/// <summary>
 		/// Returns the correct starting point based on double pos
@@ -1219,7 +1215,6 @@ namespace BelneFen
 		/// <returns>The gdi+ startpoint</returns>
 		private Point GetStartPointY( double pos )
 		{		
-			Point p;
 			int posX = 0,
 				posY = 0;			
 			try
@@ -1236,10 +1231,9 @@ namespace BelneFen
 				ErrorReport.Report( ex, location );
 			}
 			// all calculations in "virtual canvas"
-			p = new Point ( 
+			return new Point ( 
 				this.manager.DisplayRect.Left + posY, 
 				this.manager.DisplayRect.Top + posX );
-			return p;
 		}
 		/// <summary>
 		/// Returns the correct endpoint based on double pos
@@ -1248,7 +1242,6 @@ namespace BelneFen
 		/// <returns>The gdi+ endpoint</returns>
 		private Point GetEndPoint_t( double pos )
 		{		
-			Point p;
 			int posX = 0,
 				posY = 0;			
 			try
@@ -1265,10 +1258,9 @@ namespace BelneFen
 				ErrorReport.Report( ex, location );
 			}
 			// all calculations in "virtual canvas"
-			p = new Point ( 
+			return new Point ( 
 				this.manager.DisplayRect.Left + posX, 
 				this.manager.DisplayRect.Bottom - posY );
-			return p;
 		}
 		/// <summary>
 		/// Returns the correct endpoint based on double pos
@@ -1277,7 +1269,6 @@ namespace BelneFen
 		/// <returns>The gdi+ endpoint</returns>
 		private Point GetEndPointX( double pos )
 		{		
-			Point p;
 			int posX = 0,
 				posY = 0;			
 			try
@@ -1294,10 +1285,9 @@ namespace BelneFen
 				ErrorReport.Report( ex, location );
 			}
 			// all calculations in "virtual canvas"
-			p = new Point ( 
+			return new Point ( 
 				this.manager.DisplayRect.Left + posX, 
 				this.manager.DisplayRect.Bottom - posY  );
-			return p;
 		}
 		/// <summary>
 		/// Returns the correct endpoint based on double pos
@@ -1306,7 +1296,6 @@ namespace BelneFen
 		/// <returns>The gdi+ endpoint</returns>
 		private Point GetEndPointY( double pos )
 		{		
-			Point p;
 			int posX = 0;
 			try
 			{
@@ -1321,10 +1310,9 @@ namespace BelneFen
 				ErrorReport.Report( ex, location );
 			}
 			// all calculations in "virtual canvas"
-			p = new Point ( 
+			return new Point ( 
 				this.manager.DisplayRect.Right,
 				this.manager.DisplayRect.Top + posX );
-			return p;
 		}	
 		/// <summary>
 		/// Returns the correct text drawing point
@@ -1335,7 +1323,6 @@ namespace BelneFen
 		/// <returns>The Starting point for the string</returns>
 		private Point GetTextPosition_t( double pos, double offset, SizeF textsize )
 		{
-			Point p;
 			int posX = 0,
 				textpos = 0,
 				posY = 0,
@@ -1352,7 +1339,7 @@ namespace BelneFen
 				String location = this.ToString() + ".GetTextPosition_t";
 				ErrorReport.Report( ex, location );
 			}
-			return p = new Point( this.manager.DisplayRect.Left + posX - textpos, 
+			return new Point( this.manager.DisplayRect.Left + posX - textpos, 
 				this.manager.DisplayRect.Bottom - posY + offsetY );
 		}
 		/// <summary>
@@ -1364,7 +1351,6 @@ namespace BelneFen
 		/// <returns>The Starting point for the string</returns>
 		private Point GetTextPositionX( double pos, double offset, SizeF textsize )
 		{
-			Point p;
 			int posX = 0,
 				textpos = 0,
 				offsetY = 0,
@@ -1383,7 +1369,7 @@ namespace BelneFen
 			}
 			// The text is centered horizontally on the tick and placed below the plot area, moved
 			// down by offset.
-			return p = new Point( this.manager.DisplayRect.Left + posX - textpos, 
+			return new Point( this.manager.DisplayRect.Left + posX - textpos, 
 				this.manager.DisplayRect.Bottom - posY + offsetY );
 		}
 		/// <summary>
@@ -1395,7 +1381,6 @@ namespace BelneFen
 		/// <returns>The Starting point for the string</returns>
 		private Point GetTextPositionY( double pos, double offset, SizeF textsize )
 		{
-			Point p;
 			int posX = 0,
 				posY		= 0,
 				textpos2	= 0;
@@ -1412,7 +1397,7 @@ namespace BelneFen
 				ErrorReport.Report( ex, location );
 			}
 			// offset is the x position, and the text is centered vertically on the tick.
-			return p = new Point( posY, this.manager.DisplayRect.Top + posX - textpos2 );
+			return new Point( posY, this.manager.DisplayRect.Top + posX - textpos2 );
 		}
 		/// <summary>
 		/// formats scale numbers, if type is != _t
