@@ -531,9 +531,9 @@ namespace BelneFen
         private int PaintPlot()
         {
             int xNew = 0;								//new x coordinate
-            int xOld = 0;								//old x coordinate
+            int xNext = 0;								//next x coordinate
             int yNew = 0;								//new y coordinate
-            int yOld = 0;								//old y coordinate
+            int yNext = 0;								//next y coordinate
             int index = 0;				                //array counter
 
             Pen pen = null, pen2 = null;							//used for markers and lines
@@ -554,7 +554,7 @@ namespace BelneFen
                     pen = new Pen(plotStyle.LineColor, plotStyle.LineWidth);
                     // The cast maps ELineStyle to DashStyle by numeric value, so the two enums
                     // must stay aligned.
-                    pen.DashStyle = (DashStyle)(int)plotStyle.LineStyle;	//when specifying dashed
+                    pen.DashStyle = (DashStyle)plotStyle.LineStyle;	//when specifying dashed
                     //line
 
                     pen2 = new Pen(plotStyle.MarkerColor);
@@ -605,22 +605,22 @@ namespace BelneFen
                                 yNew = myGetY(index);
                                 xNew = myGetX(index);
 
-                                // xOld and yOld hold the following point, the end of this segment.
-                                yOld = myGetY(index + 1);
-                                xOld = myGetX(index + 1);
+                                // xNext and yNext hold the following point, the end of this segment.
+                                yNext = myGetY(index + 1);
+                                xNext = myGetX(index + 1);
 
                                 tmpgraphics.DrawImage(marker, xNew - plotStyle.MarkerSize / 2,
                                 yNew - plotStyle.MarkerSize / 2);
 
-                                mypath.AddLine(xNew, yNew, xOld, yOld);
+                                mypath.AddLine(xNew, yNew, xNext, yNext);
                                 index += speed;
                             }
 
                             tmpgraphics.DrawPath(pen, mypath);
                             // The loop marks only segment starts; this adds the marker at the end
                             // point of the last segment.
-                            tmpgraphics.DrawImage(marker, xOld - plotStyle.MarkerSize / 2,
-                            yOld - plotStyle.MarkerSize / 2);
+                            tmpgraphics.DrawImage(marker, xNext - plotStyle.MarkerSize / 2,
+                            yNext - plotStyle.MarkerSize / 2);
 
                         }
                         //print usual line plot
@@ -632,10 +632,10 @@ namespace BelneFen
                                 yNew = myGetY(index);
                                 xNew = myGetX(index);
 
-                                yOld = myGetY(index + 1);
-                                xOld = myGetX(index + 1);
+                                yNext = myGetY(index + 1);
+                                xNext = myGetX(index + 1);
 
-                                mypath.AddLine(xNew, yNew, xOld, yOld);
+                                mypath.AddLine(xNew, yNew, xNext, yNext);
                                 index += speed;
                             }
                             tmpgraphics.DrawPath(pen, mypath);
@@ -775,9 +775,9 @@ namespace BelneFen
         private int PaintPlot_t()
         {
             int xNew = 0;								//new x coordinate
-            int xOld = 0;								//old x coordinate
+            int xNext = 0;								//next x coordinate
             int yNew = 0;								//new y coordinate
-            int yOld = 0;								//old y coordinate
+            int yNext = 0;								//next y coordinate
             int index = 0;				                //array counter
 
             Pen pen = null, pen2 = null;									//used for markers and lines
@@ -794,7 +794,7 @@ namespace BelneFen
 
                     // create pens
                     pen = new Pen(plotStyle.LineColor, plotStyle.LineWidth);
-                    pen.DashStyle = (DashStyle)(int)plotStyle.LineStyle;
+                    pen.DashStyle = (DashStyle)plotStyle.LineStyle;
 
                     pen2 = new Pen(plotStyle.MarkerColor);
 
@@ -836,19 +836,19 @@ namespace BelneFen
                                 yNew = myGetY(index);
                                 xNew = Convert.ToInt32(scale_t.Origin + (data.TupelList[index].Time.Ticks * scale_t.Scalefactor));
 
-                                yOld = myGetY(index + 1);
-                                xOld = Convert.ToInt32(scale_t.Origin + (data.TupelList[index + 1].Time.Ticks * scale_t.Scalefactor));
+                                yNext = myGetY(index + 1);
+                                xNext = Convert.ToInt32(scale_t.Origin + (data.TupelList[index + 1].Time.Ticks * scale_t.Scalefactor));
 
                                 tmpgraphics.DrawImage(marker, xNew - plotStyle.MarkerSize / 2.0f,
                                 yNew - plotStyle.MarkerSize / 2.0f);
 
-                                mypath.AddLine(xNew, yNew, xOld, yOld);
+                                mypath.AddLine(xNew, yNew, xNext, yNext);
                                 index += speed;
                             }
 
                             tmpgraphics.DrawPath(pen, mypath);
-                            tmpgraphics.DrawImage(marker, xOld - plotStyle.MarkerSize / 2,
-                            yOld - plotStyle.MarkerSize / 2);
+                            tmpgraphics.DrawImage(marker, xNext - plotStyle.MarkerSize / 2,
+                            yNext - plotStyle.MarkerSize / 2);
 
                         }
                         //print usual line plot
@@ -858,12 +858,12 @@ namespace BelneFen
                             while ((index < stopindex) && manager.PaintingEnabled)
                             {
                                 yNew = myGetY(index);
-                                yOld = myGetY(index + 1);
+                                yNext = myGetY(index + 1);
                                 // transform values to pixels
                                 xNew = Convert.ToInt32(scale_t.Origin + (data.TupelList[index].Time.Ticks * scale_t.Scalefactor));
-                                xOld = Convert.ToInt32(scale_t.Origin + (data.TupelList[index + 1].Time.Ticks * scale_t.Scalefactor));
+                                xNext = Convert.ToInt32(scale_t.Origin + (data.TupelList[index + 1].Time.Ticks * scale_t.Scalefactor));
 
-                                mypath.AddLine(xNew, yNew, xOld, yOld);
+                                mypath.AddLine(xNew, yNew, xNext, yNext);
                                 index += speed;
                             }
                             tmpgraphics.DrawPath(pen, mypath);
@@ -877,7 +877,7 @@ namespace BelneFen
                 // An overflow in the tick conversion ends the pass before the path is drawn; the
                 // method still returns 0.
                 xNew = 0;
-                xOld = 0;
+                xNext = 0;
             }
             catch (Exception e)
             {
@@ -1295,7 +1295,6 @@ namespace BelneFen
         {
             System.IO.FileStream outFile = null;
             System.IO.BinaryWriter bindatei = null;
-            Exception e;
             string s;
 
             try
@@ -1333,9 +1332,8 @@ namespace BelneFen
             }
             catch (Exception ex)
             {
-                e = ex;
                 s = ToString() + ".SaveToFile";
-                ErrorReport.Report(e, s);
+                ErrorReport.Report(ex, s);
             }
             finally
             {
@@ -1376,9 +1374,8 @@ namespace BelneFen
             }
             catch (Exception ex)
             {
-                e = ex;
                 s = ToString() + " SaveToFile ";
-                ErrorReport.Report(e, s);
+                ErrorReport.Report(ex, s);
             }
             finally
             {

@@ -38,8 +38,8 @@ namespace BelneFen {
             labeltitle.TabIndex = 0;
             labeltitle.Text = "----------- TITLE --------------";
             labeltitle.VisibleChanged += new System.EventHandler(this.labeltitle_VisibleChanged);
-            labeltitle.MouseMove += new System.Windows.Forms.MouseEventHandler(this.lbltitle_MouseMove);
-            labeltitle.MouseDown += new System.Windows.Forms.MouseEventHandler(this.lbltitle_MouseDown);
+            labeltitle.MouseMove += new System.Windows.Forms.MouseEventHandler(this.labeltitle_MouseMove);
+            labeltitle.MouseDown += new System.Windows.Forms.MouseEventHandler(this.labeltitle_MouseDown);
             // 
             // Title
             // 
@@ -59,11 +59,11 @@ namespace BelneFen {
         /// Stores the grab point in label coordinates. The label moves with the control, so this
         /// point stays under the cursor for the whole drag.
         /// </summary>
-        private void lbltitle_MouseDown(object sender, System.Windows.Forms.MouseEventArgs e) {
+        private void labeltitle_MouseDown(object sender, System.Windows.Forms.MouseEventArgs e) {
             oldMousePositionX = e.X;
             oldMousePositionY = e.Y;
         }
-        private void lbltitle_MouseMove(object sender, System.Windows.Forms.MouseEventArgs e) {
+        private void labeltitle_MouseMove(object sender, System.Windows.Forms.MouseEventArgs e) {
             if (owner == null)
                 return;
             if (e.Button == System.Windows.Forms.MouseButtons.Left) {

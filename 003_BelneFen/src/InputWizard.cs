@@ -16,8 +16,6 @@ namespace BelneFen
         private IPlotManager org;
         private bool minimumselected;
         private IScale currentscale;
-        private DateTime date;
-        private double currentvalue;
         private System.ComponentModel.IContainer components;
         private System.Windows.Forms.TextBox textBox1;
         private NumericTextBox numericTextBox1;
@@ -60,9 +58,9 @@ namespace BelneFen
             float yvalue = 0;
             float start = 0;
             float axisheight = 0;
-            List<IScale> guidelines = new List<IScale>();
+            List<IScale> scales = new List<IScale>();
             TextBox tbox = null;
-            string z = "";
+            string val = "";
             if (this.parent == null)
             {
                 return;
@@ -79,20 +77,20 @@ namespace BelneFen
                 {
                     case EPlotType.Yt:
                         axisheight = org.TotalTextHeight_tAxis;
-                        guidelines = org.Scalest;
+                        scales = org.Scalest;
                         tbox = textBox1;
                         break;
                     case EPlotType.YX:
                         axisheight = org.TotalTextHeightXAxis;
-                        guidelines = org.ScalesX;
+                        scales = org.ScalesX;
                         tbox = this.numericTextBox1;
                         break;
                 }
                 if (args.Y >= org.DisplayRect.Height - axisheight)
                 {
-                    for (int i = 0; i < guidelines.Count; i++)
+                    for (int i = 0; i < scales.Count; i++)
                     {
-                        if (guidelines[i].Style.ShowScale)
+                        if (scales[i].Style.ShowScale)
                         {
                             // Visible scales stack upward from the bottom edge, each taking twice
                             // its font height. For example, with 12 px fonts and two visible
@@ -100,11 +98,11 @@ namespace BelneFen
                             // and inside the 48 px total, so the second scale is picked. Hidden
                             // scales take no space. If no band matches, currentscale keeps its
                             // earlier value.
-                            yvalue += 2 * guidelines[i].Scalefont.GetHeight(this.org.GDIbuffer.Graphics.DpiY);
+                            yvalue += 2 * scales[i].Scalefont.GetHeight(this.org.GDIbuffer.Graphics.DpiY);
                             {
                                 if (args.Y >= org.DisplayRect.Height - yvalue)
                                 {
-                                    this.currentscale = guidelines[i];
+                                    this.currentscale = scales[i];
                                     break;
                                 }
                             }
@@ -120,16 +118,14 @@ namespace BelneFen
                         {
                             // Minticks and Maxticks are DateTime ticks. A value outside the
                             // DateTime range throws here.
-                            date = new DateTime(currentscale.Minticks);
                             // This uses the current culture, as the parse on Enter does, so the
                             // shown text round-trips through TryParseExact with the same
                             // textformat.
-                            z = date.ToString(textformat);
+                            val = new DateTime(currentscale.Minticks).ToString(textformat);
                         }
                         else
                         {
-                            currentvalue = currentscale.Min;
-                            z = currentvalue.ToString();
+                            val = currentscale.Min.ToString();
                         }
                         label1.Text = this.currentscale.Name + ": Enter new Minimum";
                         this.Left = 0;
@@ -139,17 +135,15 @@ namespace BelneFen
                         this.minimumselected = false;
                         if (org.Type == EPlotType.Yt)
                         {
-                            date = new DateTime(currentscale.Maxticks);
-                            z = date.ToString(textformat);
+                            val = new DateTime(currentscale.Maxticks).ToString(textformat);
                         }
                         else
                         {
-                            currentvalue = currentscale.Max;
-                            z = currentvalue.ToString();
+                            val = currentscale.Max.ToString();
                         }
                         label1.Text = this.currentscale.Name + ": Enter new Maximum";
                     }
-                    tbox.Text = z;
+                    tbox.Text = val;
                     tbox.Show();
                     tbox.Enabled = true;
                     // Styles must come first because SetDimensions measures the label with the
@@ -173,19 +167,19 @@ namespace BelneFen
                 else if (args.X < org.TotalTextWidthYAxis)
                 {
                     yvalue = 0;
-                    guidelines = org.ScalesY;
+                    scales = org.ScalesY;
                     tbox = this.numericTextBox1;
                     start = (org.DisplayRect.Height - axisheight) / 2f;
                     // Y scales are walked from last to first, adding each visible scale's widest
                     // label from the left edge, so the scale farthest left is reached first.
-                    for (int i = guidelines.Count - 1; i >= 0; i--)
+                    for (int i = scales.Count - 1; i >= 0; i--)
                     {
-                        if (guidelines[i].Style.ShowScale)
+                        if (scales[i].Style.ShowScale)
                         {
-                            yvalue += guidelines[i].GetMaxTextWidth();
+                            yvalue += scales[i].GetMaxTextWidth();
                             if (args.X <= yvalue)
                             {
-                                this.currentscale = guidelines[i];
+                                this.currentscale = scales[i];
                                 break;
                             }
                         }

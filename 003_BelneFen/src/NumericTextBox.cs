@@ -24,15 +24,15 @@ namespace BelneFen {
     }
     
     /// <summary>
-    /// When i is true, parsing uses the Integer style, so decimal input is rejected.
+    /// When integeronly is true, parsing uses the Integer style, so decimal input is rejected.
     /// </summary>
-    public NumericTextBox(double minimum, double maximum, bool i) {
+    public NumericTextBox(double minimum, double maximum, bool integeronly) {
       min = minimum;
       max = maximum;
       dvalue = 0;
       ivalue = 0;
-      integer_only = i;
-      if(i == true)
+      integer_only = integeronly;
+      if(integeronly == true)
         mynumberstyle = System.Globalization.NumberStyles.Integer;
       else
         mynumberstyle = System.Globalization.NumberStyles.Float;

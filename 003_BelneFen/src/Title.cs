@@ -59,12 +59,12 @@ namespace BelneFen
 
         /* Handlers user events */
         #region 
-        private void lbltitle_MouseDown(object sender, MouseEventArgs e)
+        private void labeltitle_MouseDown(object sender, MouseEventArgs e)
         {
             this.oldMousePositionX = e.X;
             this.oldMousePositionY = e.Y;
         }
-        private void lbltitle_MouseMove(object sender, MouseEventArgs e)
+        private void labeltitle_MouseMove(object sender, MouseEventArgs e)
         {
             // Without an owner there are no bounds, so dragging does nothing.
             if(owner == null) return;
@@ -119,8 +119,8 @@ namespace BelneFen
             this.labeltitle.TabIndex = 0;
             this.labeltitle.Text = "----------- TITLE --------------";
             this.labeltitle.VisibleChanged += new EventHandler(this.labeltitle_VisibleChanged);
-            this.labeltitle.MouseDown += new MouseEventHandler(this.lbltitle_MouseDown);
-            this.labeltitle.MouseMove += new MouseEventHandler(this.lbltitle_MouseMove);
+            this.labeltitle.MouseDown += new MouseEventHandler(this.labeltitle_MouseDown);
+            this.labeltitle.MouseMove += new MouseEventHandler(this.labeltitle_MouseMove);
             this.AutoScaleDimensions = new SizeF(6F, 13F);
             this.AutoScaleMode = AutoScaleMode.Font;
             this.AutoSize = true;
