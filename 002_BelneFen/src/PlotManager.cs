@@ -928,7 +928,7 @@ namespace BelneFen
             FileStream file = null;
             BinaryReader reader = null;
             IPlot plot = new Plot (this);
-            string teststring = "";
+            string enumname = "";
             // The file format is: name string, 4 colour bytes, line style name, line width as
             // Int32, 4 marker colour bytes, marker size as Int32, marker type name.
             byte r=0, g=0, b=0, a=0;
@@ -951,11 +951,11 @@ namespace BelneFen
                 // Color.FromArgb takes alpha first, so the first byte read becomes alpha, then
                 // red, green and blue.
                 plot.PlotStyle.LineColor = Color.FromArgb (r,g,b,a);
-                teststring = reader.ReadString ();
+                enumname = reader.ReadString ();
                 type = plot.PlotStyle.LineStyle.GetType();
                 // An unknown style name makes Enum.Parse throw. The error is reported, the
                 // remaining style fields keep their defaults, and the data file is still read.
-                plot.PlotStyle.LineStyle = (ELineStyle) Enum.Parse (type, teststring);
+                plot.PlotStyle.LineStyle = (ELineStyle) Enum.Parse (type, enumname);
                 plot.PlotStyle.LineWidth = reader.ReadInt32 ();
 
                 r = reader.ReadByte ();
@@ -964,9 +964,9 @@ namespace BelneFen
                 a = reader.ReadByte ();
                 plot.PlotStyle.MarkerColor = Color.FromArgb (r,g,b,a);
                 plot.PlotStyle.MarkerSize = reader.ReadInt32 ();
-                teststring = reader.ReadString();
+                enumname = reader.ReadString();
                 type = plot.PlotStyle.MarkerType.GetType();
-                plot.PlotStyle.MarkerType = (EMarkerType) Enum.Parse (type, teststring);
+                plot.PlotStyle.MarkerType = (EMarkerType) Enum.Parse (type, enumname);
             }
             catch (Exception exn)
             {

@@ -1892,7 +1892,7 @@ namespace BelneFen
         {
             int n = 0;
             double Distance = 0.1;
-            double temp = 0;
+            double fraction = 0;
             double scaling = 0;
             double range = Math.Abs(this.max - this.min);
             try
@@ -1902,22 +1902,22 @@ namespace BelneFen
                 // n = -1 and 0.05.
                 scaling = Math.Log10(range);    
                 n = ( int ) Math.Floor( scaling );                
-                temp = scaling - n;
+                fraction = scaling - n;
 
                 if( n > 0 )
                 { // big numbers
-                    if( temp == 0 )
+                    if( fraction == 0 )
                         Distance = Math.Pow( 10, n - 1 );
-                    if ( temp < Math.Log10( 5 ) )
+                    if ( fraction < Math.Log10( 5 ) )
                         Distance = Math.Pow( 10, n ) / 2;
                     else
                         Distance = Math.Pow( 10, n );
                 }
                 else
                 { // small numbers 
-                    if( temp == 0 )
+                    if( fraction == 0 )
                         Distance = Math.Pow( 10, n - 1 ) / 2;
-                    if( temp < Math.Log10( 0.5 ) )
+                    if( fraction < Math.Log10( 0.5 ) )
                         Distance = Math.Pow( 10, n );
                     else
                         Distance = Math.Pow( 10, n ) / 2;
