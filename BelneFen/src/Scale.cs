@@ -910,16 +910,16 @@ namespace BelneFen
 		{
 			if( this.style.ShowScale )
 			{
-				float asqious = 2;
+				float lines = 2;
 				// With a label, Extended reserves three lines: date, time and label.
 				if( this.timeformat == ETimeFormat.Extended )
-					asqious = 3;
+					lines = 3;
                 lock (this.manager)
 				{
 					// Without a label, one line less: two for Extended, else one.
 					if( this.style.Label == "" )
-						return ( asqious - 1 ) * this.scalefont.GetHeight( this.manager.DpiY );
-					return asqious * this.scalefont.GetHeight( this.manager.DpiY );
+						return ( lines - 1 ) * this.scalefont.GetHeight( this.manager.DpiY );
+					return lines * this.scalefont.GetHeight( this.manager.DpiY );
 				}	
 			}
 			return 0;
