@@ -288,9 +288,9 @@ namespace BelneFen
                         long tmax = Convert.ToInt64(max);
                         // The smallest time span allowed is 1 ms, which is 10,000 ticks. Abs makes
                         // the order of min and max irrelevant.
-                        TimeSpan singles = new TimeSpan(0, 0, 0, 0, 1);
-                        TimeSpan disp = new TimeSpan(tmax - tmin);
-                        if (Math.Abs(disp.Ticks) < singles.Ticks)
+                        TimeSpan minimal = new TimeSpan(0, 0, 0, 0, 1);
+                        TimeSpan totaltime = new TimeSpan(tmax - tmin);
+                        if (Math.Abs(totaltime.Ticks) < minimal.Ticks)
                         {
                             return false;
                         }

@@ -967,7 +967,7 @@ namespace BelneFen
 			{
                 lock (this.manager)
 				{
-					// handle strings with log scalealing
+					// handle strings with log scaling
 					if( this.log )					
 					{						
 						// In log mode only the first and last decade labels are measured, and the
@@ -990,7 +990,7 @@ namespace BelneFen
 							maxwidth = lastwidth;
 					}
 							
-					else	// handle strings with lin scalealing
+					else	// handle strings with lin scaling
 					{				
 						// The (long) cast truncates toward zero, so the first index can sit one
 						// tick below min. Example: min 7.3 and distance 2 give i = 3, value 6;
